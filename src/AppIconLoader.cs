@@ -1,0 +1,115 @@
+using System.IO;
+using System.Runtime.InteropServices.WindowsRuntime;
+using System.Threading.Tasks;
+using Avalonia.Media.Imaging;
+using Windows.ApplicationModel;
+using Icon = System.Drawing.Icon;
+
+internal static class AppIconLoader
+{
+    public static Bitmap? GetProcessIcon(ProcessIconDetails details)
+    {
+        try
+        {
+            string? path = details.SecondaryText;
+            int index = 0;
+            Icon? icon = null;
+
+            if (!string.IsNullOrEmpty(path))
+            {
+                var components = path.Split(',');
+                // A leading comma means SecondaryText holds only ",index" and the path comes from
+                // TertiaryText; such text always splits into at least two parts.
+                if (path.StartsWith(','))
+                {
+                    path = details.TertiaryText;
+                    int.TryParse(components[1], out index);
+                }
+                else
+                {
+                    path = components[0];
+                    if (components.Length > 1)
+                    {
+                        // An unparseable index becomes 0, the file's first icon.
+                        int.TryParse(components[1], out index);
+                    }
+                }
+
+                // Falls back to the icon associated with TertiaryText when the indexed one cannot
+                // be extracted.
+                icon = IconExtractor.IconFromFile(path, index, true) ?? Icon.ExtractAssociatedIcon(details.TertiaryText!);
+            }
+            else
+            {
+                icon = Icon.ExtractAssociatedIcon(details.TertiaryText!);
+            }
+
+            icon ??= IconExtractor.GetSystemIcon(IconExtractor.LargeIconSize);
+            return icon.GetIconBitmap();
+
+        }
+        catch
+        {
+            return null;
+        }
+
+    }
+
+    public static async Task<Bitmap?> GetAppIconSources(this AppDisplayInfo displayInfo)
+    {
+        try
+        {
+            var icon = displayInfo.GetLogo(new Windows.Foundation.Size(64, 64));
+            
+            // Reading Result rethrows a failed open, which the catch turns into null.
+            using var imageStream = await icon.OpenReadAsync().AsTask().ContinueWith(x => x.Result.AsStream());
+
+            return imageStream is null ? IconExtractor.GetSystemIcon(IconExtractor.LargeIconSize).GetIconBitmap() : new Bitmap(imageStream);
+
+        }
+        catch
+        {
+            return null;
+        }
+    }
+
+    public static async Task<Bitmap?> GetAppIconSources(this Package package, AppDisplayInfo displayInfo)
+    {
+        try
+        {
+            // The package asset wins; the 64x64 logo is tried only when no asset stream comes
+            // back.
+            var imageStream = await PackageAssetReader.OpenAssetStreamAsync(package);
+
+            if (imageStream is null)
+            {
+                var icon = displayInfo.GetLogo(new Windows.Foundation.Size(64, 64));
+
+                imageStream = await icon.OpenReadAsync().AsTask().ContinueWith(x => x.Result.AsStream());
+            }
+
+            if (imageStream is not null)
+            {
+                using (imageStream)
+                {
+                    return new Bitmap(imageStream);
+                }
+            }
+
+            return IconExtractor.GetSystemIcon(IconExtractor.LargeIconSize).GetIconBitmap();
+        }
+        catch
+        {
+            return null;
+        }
+    }
+
+    public static Bitmap? GetIconBitmap(this Icon icon)
+    {
+        using var stream = new System.IO.MemoryStream();
+        icon.ToBitmap().Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+        // Rewind so the Avalonia bitmap decodes the PNG from its start.
+        stream.Position = 0;
+        return new Bitmap(stream);
+    }   
+}

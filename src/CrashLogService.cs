@@ -1,0 +1,195 @@
+using Zaltaria.Prodigi.Common.Helpers;
+using Zaltaria.Prodigi.Common.Models.Persistence;
+using Zaltaria.Prodigi.Common.Wrappers.Storage;
+using Zaltaria.Prodigi.Common.Wrappers.Storage.Enums;
+using Zaltaria.Prodigi.Common.Wrappers.Systems;
+using Zaltaria.Prodigi.Launcher.Service;
+using Zaltaria.Prodigi.Launcher.Service.Interfaces;
+using Zaltaria.Prodigi.Launcher.Service.Repositories;
+using Zaltaria.Prodigi.ProdigiCommon.Constants;
+using Zaltaria.Prodigi.ProdigiCommon.Events;
+using Zaltaria.Prodigi.ProdigiCommon.Events.Systems;
+using Zaltaria.Prodigi.ProdigiCommon.Service.Interfaces;
+using Zaltaria.Prodigi.ProdigiCommon.Utils;
+using Microsoft.Graph.Models;
+using Microsoft.Extensions.Configuration;
+using Newtonsoft.Json.Linq;
+using Prism.Events;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launcher.Service.Interfaces.ILogsService
+{
+	private const string ReportFolderName = "Report";
+
+	private readonly Zaltaria.Prodigi.Launcher.Service.Repositories.ICrashLogsRepository _crashLogsRepository;
+	private readonly IEventAggregator _eventAggregator;
+	private readonly ILocalApplicationData _localApplicationData;
+	private readonly IOperatingSystemInformationController _operatingSystemInformationController;
+	private readonly IEmailService _emailService;
+	private readonly IConfiguration _configuration;
+	private readonly ISettingsExportService _settingsExportService;
+
+	public CrashLogService(Zaltaria.Prodigi.Launcher.Service.Repositories.ICrashLogsRepository crashLogsRepository, IEventAggregator eventAggregator, ILocalApplicationData localApplicationData,
+		IOperatingSystemInformationController osInfoController, IEmailService eMailService, IConfiguration graphConfig, ISettingsExportService settingsExportService)
+	{
+		_crashLogsRepository = crashLogsRepository;
+		_eventAggregator = eventAggregator;
+		_localApplicationData = localApplicationData;
+		_operatingSystemInformationController = osInfoController;
+		_emailService = eMailService;
+		_configuration = graphConfig;
+		_settingsExportService = settingsExportService;
+		// Each written entry triggers an automatic scan with includeAllLogs set to true, so logs
+		// from the prompt application are skipped. The async lambda is fire-and-forget, so
+		// exceptions from it are not returned to the publisher.
+		_eventAggregator.GetEvent<EntryWrittenEvent>().Subscribe(async () =>
+		{
+			await this.CheckForCrashLogs(true);
+		});
+	}
+
+	public Task<bool> CheckForCrashLogs()
+	{
+		return CheckForCrashLogs(false);
+	}
+
+	public async Task<bool> SendLogsEmailAsync(bool includeAllLogs = false)
+	{
+		// create the report
+		string folderName = includeAllLogs ? ProdigiNLogger.CONSISTENT_USER_REPORT_FOLDER_NAME : ProdigiNLogger.MANUAL_USER_REPORT_FOLDER_NAME;
+		// This is the archive that ExportLogsAsync writes, and it is attached below.
+		string logReportFilePath = Path.Combine(_localApplicationData.GetFolderPath(FolderType.Logs), folderName);
+		await ExportLogsAsync(includeAllLogs);
+		// create the message
+		var emailDisplayName = includeAllLogs ? ResourcesStrings.AutomaticFeedbackEmailSubject : ResourcesStrings.FeedbackEmailSubject;
+		var emailMessage = new Microsoft.Graph.Models.ItemBody();
+		emailMessage.ContentType = Microsoft.Graph.Models.BodyType.Text;
+		emailMessage.Content = await _settingsExportService.AboutSettingsInfoAsync();
+
+		IEmailService emailService = _emailService;
+		var displayName = emailDisplayName;
+		var message = emailMessage;
+		List<Microsoft.Graph.Models.Recipient> recipients = new List<Recipient>(1);
+		recipients.Add(new Microsoft.Graph.Models.Recipient
+		{
+			EmailAddress = new EmailAddress
+			{
+				Address = _configuration["RecipientAddress"]
+			}
+		});
+		List<Microsoft.Graph.Models.Attachment> emailFields = new List<Attachment>(1);
+		((List<Attachment>)emailFields).Add(new FileAttachment
+		{
+			OdataType = "#microsoft.graph.fileAttachment",
+			Name = folderName,
+			ContentType = "text/plain",
+			ContentBytes = File.ReadAllBytes(logReportFilePath)
+		});
+		var success = await emailService.SendEmailAsync(displayName, message, recipients, emailFields);
+
+		// delete the zip (or whatever poco) that's been created during the export.
+		await _localApplicationData.DeleteItemAsync(folderName, FolderType.Logs);
+
+		return success;
+	}
+
+	private async Task<bool> CheckForCrashLogs(bool includeAllLogs)
+	{
+		var count = 0;
+		foreach (var crashLog in _operatingSystemInformationController.GetCrashLogs())
+		{
+			// The repository check runs first and short-circuits, so a log already stored is never
+			// filtered, stored or written again.
+			if (!await _crashLogsRepository.CrashLogExistsAsync(crashLog) &&
+				!FilterLog(includeAllLogs, crashLog))
+			{
+				await _crashLogsRepository.AddCrashLogAsync(crashLog);
+				// A null message is written as an empty file.
+				await _localApplicationData.CreateFileAsync(crashLog.Message ?? string.Empty, GetFileName(crashLog), FolderType.Logs);
+				count++;
+			}
+		}
+		bool yes = count > 0;
+		if (yes)
+		{
+			NLogger.Info($"found {count} new crashlogs", nameof(CrashLogService));
+			// The flag tells listeners whether the scan was automatic or manual.
+			this._eventAggregator.GetEvent<CrashLogsDialogEvent>().Publish(includeAllLogs);
+		}
+		return yes;
+	}
+
+	/// <summary>
+	/// Returns true, meaning the log is skipped, only when includeAllLogs is set and the
+	/// application name starts with the prompt application name, ignoring case. A manual check
+	/// never skips a log.
+	/// </summary>
+	private static bool FilterLog(bool includeAllLogs, CrashLog log)
+	{
+		bool b = log.ApplicationName.StartsWith(ProdigiConstants.PROMPT_APPLICATION_NAME, StringComparison.InvariantCultureIgnoreCase) && includeAllLogs;
+		return b;
+	}
+
+	private async Task ExportLogsAsync(bool includeAllLogs)
+	{
+		// This must pick the same name as SendLogsEmailAsync, which reads the archive from that
+		// path.
+		var folderName = includeAllLogs ? ProdigiNLogger.CONSISTENT_USER_REPORT_FOLDER_NAME : ProdigiNLogger.MANUAL_USER_REPORT_FOLDER_NAME;
+		var logFolderPath = _localApplicationData.GetFolderPath(FolderType.Logs);
+
+		// Create report folder
+		var reportFolderPath = Path.Combine(logFolderPath, ReportFolderName);
+
+		await _localApplicationData.CreateFolderAsync(ReportFolderName, FolderType.Logs);
+
+		// Move generated report to report folder
+		var originalFiles = Directory.GetFiles(logFolderPath);
+		foreach (var file in originalFiles)
+		{
+			var fileName = Path.GetFileName(file);
+			var fileExtension = Path.GetExtension(file);
+			if (fileExtension.Equals(".txt"))
+			{
+				// Text files are moved, not copied, so they leave the logs folder. The extension
+				// match is case-sensitive.
+				File.Move(file, Path.Combine(reportFolderPath, fileName));
+			}
+		}
+
+		// Copy database to report folder
+		var files = Directory.GetFiles(ProdigiConstants.DATABASE_FOLDER_PATH);
+		foreach (var file in files)
+		{
+			var fileName = Path.GetFileName(file);
+			var fileExtension = Path.GetExtension(file);
+			if (fileExtension.Equals(".txt_sqlite"))
+			{
+				File.Copy(file, Path.Combine(reportFolderPath, fileName));
+			}
+		}
+
+		// Copy all possible settings to report folder
+		foreach (var scope in SettingScope.ALL_SCOPES)
+		{
+			SaveExportedSettings(scope, reportFolderPath);
+		}
+
+		// Delete previous report if exist
+		await _localApplicationData.DeleteItemAsync(folderName, FolderType.Logs);
+		// CreateFromDirectory throws if the target file exists, which is why the previous archive
+		// is deleted first.
+		System.IO.Compression.ZipFile.CreateFromDirectory(reportFolderPath, Path.Combine(logFolderPath, folderName));
+	}
+
+	private static string GetFileName(CrashLog crashLog)
+	{
+		// Colons are replaced because Windows file names cannot hold them, so 14:05:09 becomes
+		// 14.05.09.
+		var ts = crashLog.TimeGenerated.ToString("yyyy-MM-ddTHH:mm:ss").Replace(':', '.');
+		return $"{crashLog.ApplicationName}-{ts}.txt";
+	}
+}

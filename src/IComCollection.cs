@@ -1,0 +1,21 @@
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+[ComImport]
+[Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
+[DefaultMember("DisplayName")]
+public interface IComCollection
+{
+    [DispId(0)]
+    string DisplayName { get; }
+
+    // Unused slots keep the COM vtable layout.
+    void ReservedSlot1();
+    void ReservedSlot2();
+    void ReservedSlot3();
+    void ReservedSlot4();
+
+    [DispId(1610743813)]
+    [return: MarshalAs(UnmanagedType.Interface)]
+    IComTextHolder OpenItem([In] [MarshalAs(UnmanagedType.BStr)] string itemName);
+}

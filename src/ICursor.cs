@@ -1,0 +1,11 @@
+/// <summary>
+/// Non-generic cursor; GetCurrent returns object, so value types come back boxed.
+/// </summary>
+internal interface ICursor
+{
+    bool MoveNext();
+
+    object GetCurrent();
+
+    void Reset();
+}

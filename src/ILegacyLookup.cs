@@ -1,0 +1,16 @@
+using System.Runtime.InteropServices;
+
+[ComImport]
+[Guid("41904400-BE18-11D3-A28B-00104BD35090")]
+public interface ILegacyLookup : ILegacyLookupBase
+{
+    // Unused slots keep the COM vtable layout.
+    void ReservedSlot1();
+    void ReservedSlot2();
+    void ReservedSlot3();
+    void ReservedSlot4();
+
+    [DispId(1002)]
+    [return: MarshalAs(UnmanagedType.IDispatch)]
+    object FindObject([In] [MarshalAs(UnmanagedType.BStr)] string name);
+}
