@@ -3,11 +3,13 @@ using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading.Tasks;
 using Avalonia.Media.Imaging;
 using Windows.ApplicationModel;
+using Avalonia.Platform;
 using Icon = System.Drawing.Icon;
+using ProcessIconDetails = IShortcutLink;
 
 internal static class AppIconLoader
 {
-    public static Bitmap? GetProcessIcon(ProcessIconDetails details)
+    public static Bitmap? LoadIconFromWshShortcut(ProcessIconDetails details)
     {
         try
         {
@@ -55,7 +57,7 @@ internal static class AppIconLoader
 
     }
 
-    public static async Task<Bitmap?> GetAppIconSources(this AppDisplayInfo displayInfo)
+    public static async Task<Bitmap?> LoadIconFromDisplayInfo(this AppDisplayInfo displayInfo)
     {
         try
         {
@@ -73,7 +75,7 @@ internal static class AppIconLoader
         }
     }
 
-    public static async Task<Bitmap?> GetAppIconSources(this Package package, AppDisplayInfo displayInfo)
+    public static async Task<Bitmap?> LoadIconFromStorePackagedApp(this Package package, AppDisplayInfo displayInfo)
     {
         try
         {
@@ -102,6 +104,15 @@ internal static class AppIconLoader
         {
             return null;
         }
+    }
+
+    /// <summary>
+    /// A bitmap from the application's assets, e.g. avares://Prodigi.Launcher.Windows/Assets/x.png.
+    /// </summary>
+    public static Bitmap LoadFromAsset(System.Uri uri)
+    {
+        using var stream = AssetLoader.Open(uri);
+        return new Bitmap(stream);
     }
 
     public static Bitmap? GetIconBitmap(this Icon icon)

@@ -99,7 +99,7 @@ public sealed class AuthorizationFlow : Authorization<IAuthorizationCodeGrantCon
         // A new account goes to sign-up, and any other activation type goes to the activation
         // page.
         Uri activationUri = this.activationInfo.AccountActivationType == AccountActivationType.NewAccount
-            ? new Uri(args.GetSignUpUrl())
+            ? new Uri(args.GetRegisterUrl())
             : new Uri(args.GetActivationUrl());
         browserWindow = CreateBrowserWindow(activationUri, args.GetNetworkQuality());
         DialogResult dialogResult = browserWindow.ShowDialog();

@@ -20,6 +20,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
+using ProdigiNLogger = Zaltaria.Prodigi.ProdigiCommon.Utils.NLogger;
 
 public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launcher.Service.Interfaces.ILogsService
 {
@@ -175,7 +176,7 @@ public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launch
 		// Copy all possible settings to report folder
 		foreach (var scope in SettingScope.ALL_SCOPES)
 		{
-			SaveExportedSettings(scope, reportFolderPath);
+			SaveSettingsToFile(scope, reportFolderPath);
 		}
 
 		// Delete previous report if exist

@@ -94,4 +94,47 @@ internal sealed class LocalizedStrings {
             return ResourceManager.GetString("dje_zDFWKL4EDU7C4FRQ_ejd", resourceCulture);
         }
     }
+
+    /// <summary>
+    ///   Script run in the sign-in window: Escape posts Cancel.
+    /// </summary>
+    internal static string PrimaryScript() {
+        return ResourceManager.GetString("PrimaryScript", resourceCulture);
+    }
+    
+    /// <summary>
+    ///   Script run in the sign-in window: a submitted form posts Complete.
+    /// </summary>
+    internal static string SecondaryScript() {
+        return ResourceManager.GetString("SecondaryScript", resourceCulture);
+    }
+    
+    /// <summary>
+    ///   Script posting the key presses made with Ctrl or Alt as keyboard messages.
+    /// </summary>
+    internal static string SetupControlShortcutKeys() {
+        return ResourceManager.GetString("SetupControlShortcutKeys", resourceCulture);
+    }
+    
+    /// <summary>
+    ///   Script posting FocusNext or FocusPrevious when Tab leaves the page.
+    /// </summary>
+    internal static string RegisterNextAndPreviousFocus() {
+        return ResourceManager.GetString("RegisterNextAndPreviousFocus", resourceCulture);
+    }
+    
+    /// <summary>
+    ///   Script posting FocusWebView at the page's first Tab, and AcceptButtonFocusReceived once the
+    ///   page is read to its end.
+    /// </summary>
+    internal static string RegisterFirstTabKeyFocus() {
+        return ResourceManager.GetString("RegisterFirstTabKeyFocus", resourceCulture);
+    }
+    
+    /// <summary>
+    ///   Script returning the page's text.
+    /// </summary>
+    internal static string GetInternalText() {
+        return ResourceManager.GetString("GetInternalText", resourceCulture);
+    }
 }

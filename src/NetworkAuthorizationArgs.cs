@@ -10,6 +10,7 @@ public sealed class NetworkAuthorizationArgs : AuthorizationCodeGrantArgs
     NetworkQuality _networkQuality;
     string _browserWindowTitle = string.Empty;
     string _registerUrl = string.Empty;
+    string _activationUrl = string.Empty;
     
     public NetworkQuality GetNetworkQuality()
     {
@@ -39,5 +40,15 @@ public sealed class NetworkAuthorizationArgs : AuthorizationCodeGrantArgs
     public void SetRegisterUrl(string registerUrl)
     {
         _registerUrl = registerUrl;
+    }
+
+    public string GetActivationUrl()
+    {
+        return _activationUrl;
+    }
+
+    public void SetActivationUrl(string activationUrl)
+    {
+        _activationUrl = activationUrl;
     }
 }

@@ -26,11 +26,23 @@ using Prism.Ioc;
 using Prodigi.Grpc.Service.Services;
 using System.ComponentModel;
 using System.Diagnostics;
+using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.ReactiveUI;
 using Applications = Zaltaria.Prodigi.ProdigiCommon.Constants.ProdigiConstants.Applications;
 using EventRefreshFilesCarousel =
     Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.RefreshFilesCarouselEvent;
 
+
+/// <summary>
+/// Starts the launcher's Avalonia application with a desktop lifetime.
+/// </summary>
+public static class LauncherStartup
+{
+    public static void Run(string[] args) => BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
+
+    public static AppBuilder BuildAvaloniaApp() => AppBuilder.Configure<App>().UsePlatformDetect().UseReactiveUI();
+}
 
 [EditorBrowsable(EditorBrowsableState.Never)]
 public static class ViewFactory
@@ -76,7 +88,7 @@ public sealed class DatabaseBackupService : IProdigiDbBackupService
 
     public void CreateDatabaseBackupWithDefaults()
     {
-        CreateDatabaseBackup(Path.Combine(_databaseFolderPath, "ProdigiLauncher.db"));
+        CreateDatabaseBackup(Path.Combine(_databaseFolderPath, "Backup"));
     }
 
     /// <summary>
@@ -258,7 +270,7 @@ public sealed class LauncherGrpcStarterService
                 _eventAggregator.GetEvent<IsLauncherAuthorizedEvent>().Publish(crossPayload);
                 break;
             case nameof(FeatureLockStateChangedEvent):
-                _eventAggregator.GetEvent<WindowModeChangedEvent>().Publish(crossPayload);
+                _eventAggregator.GetEvent<FeatureLockStateChangedEvent>().Publish(crossPayload);
                 break;
         }
 

@@ -1,4 +1,3 @@
-using Zaltaria.Prodigi.Common.Windows.Events.Auth;
 using Zaltaria.Prodigi.ProdigiCommon.DataContracts.Tenduke.Auth;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Auth;
 using Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums;
@@ -14,10 +13,9 @@ using Zaltaria.Prodigi.Common.Windows.Wrappers.Auth.WebView2.Extension;
 using Zaltaria.Prodigi.ProdigiCommon.Extensions;
 using Zaltaria.Prodigi.ProdigiCommon.Images.Icons;
 using Zaltaria.Prodigi.Launcher.Models.LMS;
-using Zaltaria.Prodigi.Launcher.Models.LMS.Enums;
 
 /// <summary>
-/// Drives the 10Duke sign-in and device activation through PkceClient. Configure must run before
+/// Drives the 10Duke sign-in and device activation through WebViewAuthClient. Configure must run before
 /// Connect or Activate, or they return without doing anything.
 /// </summary>
 internal sealed class TendukeAuthorizer : ITendukeAuthClient
@@ -32,7 +30,7 @@ internal sealed class TendukeAuthorizer : ITendukeAuthClient
     TendukeConfiguration _tendukeConfiguration;
     
     // The Tenduke Client instance
-    private readonly PkceClient _pkceClient = new();
+    private readonly WebViewAuthClient _pkceClient = new();
 
     public TendukeAuthorizer() { }
 
@@ -108,7 +106,7 @@ internal sealed class TendukeAuthorizer : ITendukeAuthClient
             
             _pkceClient.BrowserWindowInitialized += ClientOnInitializeBrowserWindow;
 
-            _pkceClient.Authorize(activationInfo, networkQuality, _tendukeConfiguration);
+            _pkceClient.Activate(activationInfo, networkQuality, _tendukeConfiguration);
         }
         
         /// <summary>

@@ -17,7 +17,7 @@ public sealed class WebViewAuthClient : BaseWinClient<IAuthorizationCodeGrantCon
     {
         var flow = CreateAuthorizationFlow();
         var args = new NetworkAuthorizationArgs();
-        args.WithNetworkQuality(networkQuality);
+        args.SetNetworkQuality(networkQuality);
 
         // A fresh code verifier is made for every attempt and kept on args for the later token
         // exchange.
@@ -38,15 +38,15 @@ public sealed class WebViewAuthClient : BaseWinClient<IAuthorizationCodeGrantCon
         var email = Uri.EscapeDataString(activationInfo.Email);
         
         var args = new NetworkAuthorizationArgs();
-        args.WithNetworkQuality(networkQuality);
+        args.SetNetworkQuality(networkQuality);
         // The templates take the activation code as {0} and the escaped email as {1}.
-        args.WithTemporaryInvitationUri(string.Format(tendukeConfiguration.InvitationUri, activationInfo.ActivationCode, email));
-        args.WithTemporaryActivationUri(string.Format(tendukeConfiguration.ActivationUri, activationInfo.ActivationCode, email));
+        args.SetRegisterUrl(string.Format(tendukeConfiguration.InvitationUri, activationInfo.ActivationCode, email));
+        args.SetActivationUrl(string.Format(tendukeConfiguration.ActivationUri, activationInfo.ActivationCode, email));
 
         if (OAuthConfig.UsePkce)
             args.CodeVerifier = args.WithNewCodeVerifier().CodeVerifier;
 
-        flow.Activate(args, activationInfo);
+        flow.ActivateAccount(args, activationInfo);
         Authorization = flow;
     }
 
@@ -61,7 +61,7 @@ public sealed class WebViewAuthClient : BaseWinClient<IAuthorizationCodeGrantCon
         };
         // Each flow forwards its browser-window event through this client, so subscribers see this
         // client as the sender.
-        flow.BrowserWindowInitialized += AuthorizationFlowOnBrowserWindowInitialized;
+        flow.InitializeBrowserWindow += AuthorizationFlowOnBrowserWindowInitialized;
 
         return flow;
     }

@@ -20,6 +20,8 @@ using Zaltaria.Prodigi.ProdigiCommon.Utils;
 using Windows.ApplicationModel;
 using Windows.Management.Deployment;
 using IExternalApp = Zaltaria.Prodigi.Launcher.Models.IExternalApp;
+using IComShortcut = IShortcutLink;
+using IShellDispatcher = ILegacyLookup;
 
 namespace Zaltaria.Prodigi.Launcher.Windows.External;
 
@@ -181,7 +183,7 @@ internal sealed class WindowsExternalAppService : IExternalAppService
             {
                 // The link is kept on the app for icon loading. RefreshAllExternalAppsAsync
                 // releases it later.
-                var link = (IComShortcut)shellLink.CreateShortcut(shortcutFile);
+                var link = (IComShortcut)shellLink.FindObject(shortcutFile);
                 var appName = GetFriendlyNameFromFile(shortcutFile, wscript);
                 if (IsValidExecutable(link, appName))
                 {
@@ -286,7 +288,7 @@ internal sealed class WindowsExternalAppService : IExternalAppService
                 if (folderItem != null)
                 {
                     // The name is read here, before the finally block releases folderItem.
-                    return folderItem.Name;
+                    return folderItem.Text;
                 }
             }
             catch

@@ -5,6 +5,8 @@ using System.Runtime.InteropServices;
 using Avalonia.Media.Imaging;
 using Zaltaria.Prodigi.Launcher.Exceptions;
 using Zaltaria.Prodigi.Launcher.Models;
+using IShellDispatcher = ILegacyLookup;
+using IShellLinkW = IShortcutLink;
 
 namespace Zaltaria.Prodigi.Launcher.Windows.Models;
 
@@ -68,7 +70,7 @@ internal sealed class WindowsExternalApp : IExternalApp, IDisposable
         try
         {
             shell = (IShellDispatcher)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00000000-0000-0000-0000-000000000000"))!)!;
-            sLnk  = (IShellLinkW)shell.GetShortcut(Path);
+            sLnk  = (IShellLinkW)shell.FindObject(Path);
 
             return File.Exists(sLnk.TertiaryText);
         }

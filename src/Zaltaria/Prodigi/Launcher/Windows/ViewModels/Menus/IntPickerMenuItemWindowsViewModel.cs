@@ -9,13 +9,11 @@ using Zaltaria.Prodigi.ProdigiCommon.Models;
 using Zaltaria.Prodigi.ProdigiCommon.Service.Clients;
 using Zaltaria.Prodigi.ProdigiCommon.Utils;
 using Zaltaria.Prodigi.ProdigiCommon.ViewModels.Buttons.Factory;
-using Zaltaria.Prodigi.ProdigiCommon.ViewModels.Buttons.Interfaces;
 using Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems;
 using Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems.Windows;
 using Prism.Events;
 using ReactiveUI;
 using static Zaltaria.GeneratedSettings.Settings;
-using TtsPlayer = Zaltaria.Prodigi.ProdigiCommon.ViewModels.Buttons.TtsPlayer;
 
 namespace Zaltaria.Prodigi.Launcher.Windows.ViewModels.Menus;
 

@@ -1,0 +1,5 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.ContextMenu.Factories;
+
+public interface IContextMenuItemFactory
+{
+}

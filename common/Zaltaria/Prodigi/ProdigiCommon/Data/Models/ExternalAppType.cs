@@ -1,0 +1,7 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Data.Models;
+
+public enum ExternalAppType
+{
+    Win32,
+    MicrosoftStore
+}

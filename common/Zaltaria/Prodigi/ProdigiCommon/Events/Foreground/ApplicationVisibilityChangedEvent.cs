@@ -1,0 +1,5 @@
+using Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications;
+
+namespace Zaltaria.Prodigi.ProdigiCommon.Events.Foreground;
+
+public sealed class ApplicationVisibilityChangedEvent : CrossApplicationEvent;

@@ -1,0 +1,6 @@
+namespace Zaltaria.Prodigi.ProdigiCommon;
+
+public interface ICleanup
+{
+    void Cleanup();
+}

@@ -1,0 +1,8 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Models;
+
+public enum ControlAction
+{
+    None,
+    Next,
+    Previous
+}

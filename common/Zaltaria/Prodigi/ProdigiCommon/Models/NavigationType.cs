@@ -1,0 +1,7 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Models;
+
+public enum NavigationType
+{
+    ToRight,
+    ToLeft
+}

@@ -1,0 +1,9 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Models;
+
+public enum PlayableSoundEffect
+{
+    Tick,
+    Tap,
+    MenuLabelIntPickerValue,
+    BoundaryHit
+}

@@ -1,0 +1,7 @@
+using Zaltaria.Prodigi.ProdigiCommon.Interfaces;
+
+namespace Zaltaria.Prodigi.ProdigiCommon.Service;
+
+public sealed class ApplicationLauncherService : IApplicationLauncherService
+{
+}

@@ -1,0 +1,5 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Service;
+
+public interface IProdigiHotkeyService
+{
+}

@@ -1,0 +1,7 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Tts.Enums;
+
+public enum DebounceType
+{
+    Queue,
+    CancelCurrent
+}

@@ -1,0 +1,7 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Views.Enums;
+
+public enum ControlOwnerType
+{
+    TitleBar,
+    Page
+}

@@ -1,0 +1,6 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems;
+
+public interface IOperatingSystemControllers
+{
+    IProcessController ProcessController { get; }
+}

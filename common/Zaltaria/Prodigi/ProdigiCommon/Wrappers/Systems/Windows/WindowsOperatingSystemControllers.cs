@@ -1,0 +1,6 @@
+namespace Zaltaria.Prodigi.ProdigiCommon.Wrappers.Systems.Windows;
+
+public sealed class WindowsOperatingSystemControllers(IProcessController processController) : IOperatingSystemControllers
+{
+    public IProcessController ProcessController { get; } = processController;
+}

@@ -1,0 +1,6 @@
+namespace Zaltaria.Prodigi.Launcher;
+
+public static class LauncherProductInformations
+{
+    public const string APPLICATIONNAME = "Prodigi Launcher";
+}

@@ -1,0 +1,7 @@
+namespace Zaltaria.Prodigi.Launcher.Models.LMS.Enum;
+
+public enum AccountActivationType
+{
+    NewAccount,
+    ExistingAccount
+}

@@ -1,0 +1,6 @@
+namespace Zaltaria.Prodigi.Launcher.Service.Database;
+
+public interface IProdigiDbBackupService
+{
+    void CreateDatabaseBackupWithDefaults();
+}

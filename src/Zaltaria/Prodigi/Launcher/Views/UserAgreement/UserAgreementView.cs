@@ -1,0 +1,26 @@
+using Avalonia.Controls;
+using Avalonia.Data;
+using Avalonia.Layout;
+using Zaltaria.Prodigi.Launcher.ViewModels.UserAgreement;
+
+namespace Zaltaria.Prodigi.Launcher.Views.UserAgreement;
+
+/// <summary>
+/// An agreement page: its title, the document's web view, and Accept and Decline.
+/// </summary>
+public class UserAgreementView : UserControl
+{
+    public UserAgreementView()
+    {
+        var title = new TextBlock { FontSize = 28, Margin = new(0, 80, 0, 16) };
+        title.Bind(TextBlock.TextProperty, new Binding(nameof(BaseUserAgreementViewModel.Title)));
+        var webView = new ContentControl { Height = 400 };
+        webView.Bind(ContentProperty, new Binding(nameof(BaseUserAgreementViewModel.EmbeddedWebView)));
+        var accept = new Button { Content = "Accept", Name = "AcceptButton" };
+        accept.Bind(Button.CommandProperty, new Binding(nameof(BaseUserAgreementViewModel.AcceptCommand)));
+        var decline = new Button { Content = "Decline", Name = "DeclineButton" };
+        decline.Bind(Button.CommandProperty, new Binding(nameof(BaseUserAgreementViewModel.DeclineCommand)));
+        var buttons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 16, Children = { decline, accept } };
+        Content = new StackPanel { Margin = new(40), Children = { title, webView, buttons } };
+    }
+}
