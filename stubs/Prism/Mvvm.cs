@@ -11,16 +11,12 @@ public static class ViewModelLocationProvider
     private static Func<Type, object> _factory = t => Activator.CreateInstance(t)!;
 
     public static void Register(string viewTypeName, Type viewModelType) => _map[viewTypeName] = viewModelType;
-
     public static void Register<TView, TViewModel>() => Register(typeof(TView).ToString(), typeof(TViewModel));
-
     public static void SetDefaultViewModelFactory(Func<Type, object> factory) => _factory = factory;
-
     public static Type? GetViewModelType(Type viewType) => _map.TryGetValue(viewType.ToString(), out var t) ? t : null;
 
     public static void AutoWireViewModelChanged(object view, Action<object, object> setDataContextCallback)
     {
-        var viewModelType = GetViewModelType(view.GetType());
-        if (viewModelType != null) setDataContextCallback(view, _factory(viewModelType));
+        if (GetViewModelType(view.GetType()) is { } viewModelType) setDataContextCallback(view, _factory(viewModelType));
     }
 }

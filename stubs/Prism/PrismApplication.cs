@@ -12,36 +12,32 @@ namespace Prism;
 public abstract class PrismApplication : Application
 {
     private IContainerExtension _container = null!;
+    private AvaloniaObject? _shell;
 
     protected IContainerProvider Container => _container;
-
-    protected AvaloniaObject? MainWindow { get; private set; }
 
     public override void Initialize()
     {
         base.Initialize();
-        _container = new Prism.Ioc.Container();
-        ContainerLocator.SetContainerExtension(_container);
-        _container.RegisterInstance<IContainerExtension>(_container);
-        _container.RegisterInstance<IContainerProvider>(_container);
-        _container.RegisterInstance<IContainerRegistry>(_container);
-        _container.RegisterSingleton<IEventAggregator, EventAggregator>();
-        _container.RegisterSingleton<IRegionBehaviorFactory, RegionBehaviorFactory>();
-        _container.RegisterSingleton<IRegionManager, RegionManager>();
-
-        RegisterTypes(_container);
+        var c = _container = new Prism.Ioc.Container();
+        ContainerLocator.SetContainerExtension(c);
+        c.RegisterFactory(typeof(IContainerExtension), () => c);
+        c.RegisterFactory(typeof(IContainerProvider), () => c);
+        c.RegisterFactory(typeof(IContainerRegistry), () => c);
+        c.RegisterSingleton<IEventAggregator, EventAggregator>();
+        c.RegisterSingleton<IRegionBehaviorFactory, RegionBehaviorFactory>();
+        c.RegisterSingleton<IRegionManager, RegionManager>();
+        RegisterTypes(c);
         ConfigureViewModelLocator();
-        ConfigureDefaultRegionBehaviors(_container.Resolve<IRegionBehaviorFactory>());
-
-        MainWindow = CreateShell();
-        if (MainWindow is StyledElement { DataContext: null })
-            ViewModelLocationProvider.AutoWireViewModelChanged(MainWindow, (v, vm) => ((StyledElement)v).DataContext = vm);
+        ConfigureDefaultRegionBehaviors(c.Resolve<IRegionBehaviorFactory>());
+        _shell = CreateShell();
+        if (_shell is StyledElement { DataContext: null })
+            ViewModelLocationProvider.AutoWireViewModelChanged(_shell, (v, vm) => ((StyledElement)v).DataContext = vm);
     }
 
     protected abstract void RegisterTypes(IContainerRegistry containerRegistry);
 
-    protected virtual void ConfigureViewModelLocator() =>
-        ViewModelLocationProvider.SetDefaultViewModelFactory(type => _container.Resolve(type));
+    protected virtual void ConfigureViewModelLocator() => ViewModelLocationProvider.SetDefaultViewModelFactory(t => _container.Resolve(t));
 
     protected virtual void ConfigureDefaultRegionBehaviors(IRegionBehaviorFactory regionBehaviors)
     {
@@ -51,7 +47,7 @@ public abstract class PrismApplication : Application
 
     public override void OnFrameworkInitializationCompleted()
     {
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop && MainWindow is Window window)
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop && _shell is Window window)
             desktop.MainWindow = window;
         OnInitialized();
         base.OnFrameworkInitializationCompleted();

@@ -1,5 +1,4 @@
 // Stand-in for Prism.Regions: ContentControl regions, navigation by view name, journal, region behaviours.
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using Avalonia;
@@ -12,36 +11,9 @@ using Prism.Mvvm;
 
 namespace Prism.Regions;
 
-public class NavigationParameters : IEnumerable<KeyValuePair<string, object>>
+public class NavigationParameters : List<KeyValuePair<string, object>>
 {
-    private readonly List<KeyValuePair<string, object>> _items = new();
-
-    public void Add(string key, object value) => _items.Add(new(key, value));
-    public object? this[string key] => _items.FirstOrDefault(i => i.Key == key).Value;
-    public bool ContainsKey(string key) => _items.Exists(i => i.Key == key);
-    public int Count => _items.Count;
-
-    public T? GetValue<T>(string key) => TryGetValue<T>(key, out var value) ? value : default;
-
-    public bool TryGetValue<T>(string key, out T? value)
-    {
-        value = default;
-        foreach (var item in _items)
-        {
-            if (item.Key != key) continue;
-            if (item.Value is T t) { value = t; return true; }
-            if (item.Value is IConvertible)
-            {
-                try { value = (T)Convert.ChangeType(item.Value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T)); return true; }
-                catch (Exception e) when (e is InvalidCastException or FormatException or OverflowException) { }
-            }
-            return false;
-        }
-        return false;
-    }
-
-    public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => _items.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    public void Add(string key, object value) => Add(new(key, value));
 }
 
 public interface INavigationAware
@@ -56,55 +28,26 @@ public interface IJournalAware
     bool PersistInHistory();
 }
 
-public class NavigationContext
+public class NavigationContext(IRegionNavigationService navigationService, Uri uri, NavigationParameters? parameters)
 {
-    public NavigationContext(IRegionNavigationService navigationService, Uri uri, NavigationParameters? parameters)
-    {
-        NavigationService = navigationService;
-        Uri = uri;
-        Parameters = parameters ?? new NavigationParameters();
-    }
-
-    public IRegionNavigationService NavigationService { get; }
-    public Uri Uri { get; }
-    public NavigationParameters Parameters { get; }
-}
-
-public class NavigationResult
-{
-    public NavigationResult(NavigationContext context, bool? result) { Context = context; Result = result; }
-    public NavigationResult(NavigationContext context, Exception error) { Context = context; Result = false; Error = error; }
-
-    public NavigationContext Context { get; }
-    public bool? Result { get; }
-    public Exception? Error { get; }
-}
-
-public interface IRegionNavigationJournalEntry
-{
-    Uri Uri { get; }
-    NavigationParameters? Parameters { get; }
+    public IRegionNavigationService NavigationService { get; } = navigationService;
+    public Uri Uri { get; } = uri;
+    public NavigationParameters Parameters { get; } = parameters ?? new NavigationParameters();
 }
 
 public interface IRegionNavigationJournal
 {
-    bool CanGoBack { get; }
     void GoBack();
-    IRegionNavigationJournalEntry? CurrentEntry { get; }
 }
 
 public interface IRegionNavigationService
 {
-    IRegion Region { get; }
     IRegionNavigationJournal Journal { get; }
-    void RequestNavigate(Uri target, Action<NavigationResult>? callback = null, NavigationParameters? parameters = null);
 }
 
 public interface IRegion
 {
     string Name { get; }
-    IRegionManager RegionManager { get; }
-    IRegionNavigationService NavigationService { get; }
     ObservableCollection<object> Views { get; }
     object? ActiveView { get; }
 }
@@ -152,12 +95,10 @@ public interface IRegionManager
 {
     IRegionManager RequestNavigate(string regionName, string target);
     IRegionManager RequestNavigate(string regionName, string target, NavigationParameters navigationParameters);
-    IRegionManager RequestNavigate(string regionName, string target, Action<NavigationResult> navigationCallback, NavigationParameters? navigationParameters = null);
-    bool ContainsRegion(string regionName);
     IRegion GetRegion(string regionName);
 }
 
-public class RegionManager : IRegionManager
+public class RegionManager(IRegionBehaviorFactory behaviorFactory) : IRegionManager
 {
     public static readonly AttachedProperty<string?> RegionNameProperty =
         AvaloniaProperty.RegisterAttached<RegionManager, AvaloniaObject, string?>("RegionName");
@@ -170,162 +111,106 @@ public class RegionManager : IRegionManager
     public static string? GetRegionName(AvaloniaObject element) => element.GetValue(RegionNameProperty);
     public static void SetRegionName(AvaloniaObject element, string? value) => element.SetValue(RegionNameProperty, value);
 
-    private readonly IRegionBehaviorFactory _behaviorFactory;
-    private readonly ConcurrentDictionary<string, IRegion> _regions = new();
-
-    public RegionManager(IRegionBehaviorFactory behaviorFactory) => _behaviorFactory = behaviorFactory;
+    private readonly ConcurrentDictionary<string, ContentControlRegion> _regions = new();
 
     private static void OnRegionNameChanged(ContentControl host, string? name)
     {
         var container = ContainerLocator.Current;
         if (string.IsNullOrEmpty(name) || container == null || !container.IsRegistered(typeof(IRegionManager))) return;
-        if (container.Resolve(typeof(IRegionManager)) is RegionManager manager)
-            manager.AddRegion(new ContentControlRegion(name, host, manager));
+        if (container.Resolve(typeof(IRegionManager)) is RegionManager manager) manager.AddRegion(new ContentControlRegion(name, host));
     }
 
-    private void AddRegion(IRegion region)
+    private void AddRegion(ContentControlRegion region)
     {
         _regions[region.Name] = region;
-        foreach (var key in _behaviorFactory.Keys)
+        foreach (var key in behaviorFactory.Keys)
         {
-            var behavior = _behaviorFactory.CreateFromKey(key);
+            var behavior = behaviorFactory.CreateFromKey(key);
             behavior.Region = region;
             behavior.Attach();
         }
     }
 
-    public IRegionManager RequestNavigate(string regionName, string target) =>
-        RequestNavigate(regionName, target, _ => { }, null);
+    public IRegionManager RequestNavigate(string regionName, string target) => RequestNavigate(regionName, target, null!);
 
-    public IRegionManager RequestNavigate(string regionName, string target, NavigationParameters navigationParameters) =>
-        RequestNavigate(regionName, target, _ => { }, navigationParameters);
-
-    public IRegionManager RequestNavigate(string regionName, string target, Action<NavigationResult> navigationCallback, NavigationParameters? navigationParameters = null)
+    // Like Prism without a callback: navigating in a missing region does nothing.
+    public IRegionManager RequestNavigate(string regionName, string target, NavigationParameters navigationParameters)
     {
         var uri = new Uri(target, UriKind.RelativeOrAbsolute);
-        if (_regions.TryGetValue(regionName, out var region))
-            region.NavigationService.RequestNavigate(uri, navigationCallback, navigationParameters);
-        else
-            navigationCallback?.Invoke(new NavigationResult(new NavigationContext(null!, uri, navigationParameters),
-                new InvalidOperationException($"Region '{regionName}' does not exist.")));
+        if (_regions.TryGetValue(regionName, out var region)) region.Navigate(uri, navigationParameters, null);
         return this;
     }
 
-    public bool ContainsRegion(string regionName) => _regions.ContainsKey(regionName);
-
-    public IRegion GetRegion(string regionName) =>
-        _regions.TryGetValue(regionName, out var region) ? region : throw new KeyNotFoundException($"Region '{regionName}' does not exist.");
+    public IRegion GetRegion(string regionName) => _regions.TryGetValue(regionName, out var region)
+        ? region
+        : throw new KeyNotFoundException($"Region '{regionName}' does not exist.");
 }
 
-internal sealed class ContentControlRegion : IRegion
+// The region, its navigation service and its journal in one.
+internal sealed class ContentControlRegion(string name, ContentControl host) : IRegion, IRegionNavigationService, IRegionNavigationJournal
 {
-    public ContentControlRegion(string name, ContentControl host, IRegionManager manager)
-    {
-        Name = name;
-        Host = host;
-        RegionManager = manager;
-        NavigationService = new RegionNavigationService(this);
-    }
+    internal sealed record Entry(Uri Uri, NavigationParameters? Parameters);
 
-    public ContentControl Host { get; }
-    public string Name { get; }
-    public IRegionManager RegionManager { get; }
-    public IRegionNavigationService NavigationService { get; }
-    public ObservableCollection<object> Views { get; } = new();
-    public object? ActiveView => Views.Count > 0 ? Views[^1] : null;
-}
-
-internal sealed record JournalEntry(Uri Uri, NavigationParameters? Parameters) : IRegionNavigationJournalEntry;
-
-internal sealed class RegionNavigationJournal : IRegionNavigationJournal
-{
-    private readonly Stack<IRegionNavigationJournalEntry> _back = new();
-    private readonly RegionNavigationService _service;
+    private readonly Stack<Entry> _back = new();
+    private Entry? _current;
     private bool _currentPersists;
 
-    public RegionNavigationJournal(RegionNavigationService service) => _service = service;
-
-    public IRegionNavigationJournalEntry? CurrentEntry { get; private set; }
-    public bool CanGoBack => _back.Count > 0;
+    public string Name => name;
+    public ObservableCollection<object> Views { get; } = new();
+    public IRegionNavigationJournal Journal => this;
+    public object? ActiveView => Views.Count > 0 ? Views[^1] : null;
 
     public void GoBack()
     {
-        if (_back.TryPeek(out var entry)) _service.Navigate(entry.Uri, null, entry.Parameters, entry);
+        if (_back.TryPeek(out var entry)) Navigate(entry.Uri, entry.Parameters, entry);
     }
 
-    internal void Record(IRegionNavigationJournalEntry entry, bool persistInHistory)
-    {
-        if (CurrentEntry != null && _currentPersists) _back.Push(CurrentEntry);
-        CurrentEntry = entry;
-        _currentPersists = persistInHistory;
-    }
-
-    internal void WentBack(IRegionNavigationJournalEntry entry, bool persistInHistory)
-    {
-        if (_back.TryPeek(out var top) && ReferenceEquals(top, entry)) _back.Pop();
-        CurrentEntry = entry;
-        _currentPersists = persistInHistory;
-    }
-}
-
-internal sealed class RegionNavigationService : IRegionNavigationService
-{
-    private readonly ContentControlRegion _region;
-    private readonly RegionNavigationJournal _journal;
-
-    public RegionNavigationService(ContentControlRegion region)
-    {
-        _region = region;
-        _journal = new RegionNavigationJournal(this);
-    }
-
-    public IRegion Region => _region;
-    public IRegionNavigationJournal Journal => _journal;
-
-    public void RequestNavigate(Uri target, Action<NavigationResult>? callback = null, NavigationParameters? parameters = null) =>
-        Navigate(target, callback, parameters, null);
-
-    // backEntry is the journal entry being returned to by GoBack (not recorded again), or null for a new navigation.
-    internal void Navigate(Uri target, Action<NavigationResult>? callback, NavigationParameters? parameters, IRegionNavigationJournalEntry? backEntry)
+    // backEntry is the journal entry GoBack returns to (not recorded again), or null for a new navigation.
+    // A failed navigation is dropped silently, as Prism does when no callback is given.
+    internal void Navigate(Uri target, NavigationParameters? parameters, Entry? backEntry)
     {
         if (!Dispatcher.UIThread.CheckAccess())
         {
-            Dispatcher.UIThread.Invoke(() => Navigate(target, callback, parameters, backEntry));
+            Dispatcher.UIThread.Invoke(() => Navigate(target, parameters, backEntry));
             return;
         }
         var context = new NavigationContext(this, target, parameters);
-        NavigationResult result;
         try
         {
-            var name = target.OriginalString;
-            var current = _region.ActiveView;
-            var view = IsReusable(current, name, context) ? current! : CreateView(name);
+            var viewName = target.OriginalString;
+            var current = ActiveView;
+            var view = IsReusable(current, viewName, context) ? current! : CreateView(viewName);
             if (current != null) Notify(current, a => a.OnNavigatedFrom(context));
-            if (backEntry == null) _journal.Record(new JournalEntry(target, parameters), PersistInHistory(view));
-            else _journal.WentBack(backEntry, PersistInHistory(view));
+            var persists = PersistInHistory(view);
+            if (backEntry == null)
+            {
+                if (_current != null && _currentPersists) _back.Push(_current);
+            }
+            else if (_back.TryPeek(out var top) && ReferenceEquals(top, backEntry))
+            {
+                _back.Pop();
+            }
+            _current = backEntry ?? new Entry(target, parameters);
+            _currentPersists = persists;
             if (!ReferenceEquals(view, current))
             {
-                _region.Host.Content = view;
-                if (current != null) _region.Views.Remove(current);
-                _region.Views.Add(view);
+                host.Content = view;
+                if (current != null) Views.Remove(current);
+                Views.Add(view);
             }
             Notify(view, a => a.OnNavigatedTo(context));
-            result = new NavigationResult(context, true);
         }
-        catch (Exception e)
+        catch (Exception)
         {
-            result = new NavigationResult(context, e);
         }
-        callback?.Invoke(result);
     }
 
     private static object CreateView(string name)
     {
         var container = ContainerLocator.Current;
         var view = container.Resolve(typeof(object), name);
-        if (view is StyledElement element && element.DataContext == null
-            && ViewModelLocationProvider.GetViewModelType(view.GetType()) is { } viewModelType)
-            element.DataContext = container.Resolve(viewModelType);
+        if (view is StyledElement { DataContext: null } element && ViewModelLocationProvider.GetViewModelType(view.GetType()) is { } vmType)
+            element.DataContext = container.Resolve(vmType);
         return view;
     }
 

@@ -1,14 +1,17 @@
 // Stand-in for Windows.Foundation, Windows.Storage.Streams and the WinRT interop extensions: tasks and file streams.
+using Windows.Foundation;
+using Windows.Storage;
+using Windows.Storage.Streams;
+
 namespace Windows.Foundation
 {
-    public struct Size
+    public struct Size(double width, double height)
     {
-        public Size(double width, double height) { Width = width; Height = height; }
-        public double Width { get; set; }
-        public double Height { get; set; }
+        public double Width { get; set; } = width;
+        public double Height { get; set; } = height;
     }
 
-    // An asynchronous operation carried by a Task; only this library makes them.
+    // Carries a Task; only this library makes them.
     public interface IAsyncOperation<TResult>
     {
         internal Task<TResult> Task { get; }
@@ -22,25 +25,20 @@ namespace Windows.Foundation
 
 namespace Windows.Storage.Streams
 {
-    using global::Windows.Foundation;
-
-    public interface IRandomAccessStreamWithContentType : IDisposable
+    public interface IRandomAccessStreamWithContentType
     {
-        string ContentType { get; }
         internal Stream Stream { get; }
     }
 
-    internal sealed class FileRandomAccessStream(Stream stream, string contentType) : IRandomAccessStreamWithContentType
+    internal sealed class FileRandomAccessStream(Stream stream) : IRandomAccessStreamWithContentType
     {
-        public string ContentType => contentType;
         Stream IRandomAccessStreamWithContentType.Stream => stream;
-        public void Dispose() => stream.Dispose();
     }
 
     public sealed class RandomAccessStreamReference
     {
         private readonly string? _path;
-        internal RandomAccessStreamReference(string? path) { _path = path; }
+        internal RandomAccessStreamReference(string? path) => _path = path;
 
         public IAsyncOperation<IRandomAccessStreamWithContentType> OpenReadAsync() =>
             new TaskAsyncOperation<IRandomAccessStreamWithContentType>(OpenAsync());
@@ -49,29 +47,27 @@ namespace Windows.Storage.Streams
         {
             await Task.Yield();
             if (_path == null) throw new FileNotFoundException("The app has no logo.");
-            var stream = new FileStream(_path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete, 4096, true);
-            string type = Path.GetExtension(_path).ToLowerInvariant() switch
-            {
-                ".png" => "image/png",
-                ".jpg" or ".jpeg" => "image/jpeg",
-                ".gif" => "image/gif",
-                ".bmp" => "image/bmp",
-                ".ico" => "image/x-icon",
-                _ => "application/octet-stream",
-            };
-            return new FileRandomAccessStream(stream, type);
+            return new FileRandomAccessStream(WindowsRuntimeStorageExtensions.OpenRead(_path));
         }
     }
 }
 
 namespace System.Runtime.InteropServices.WindowsRuntime
 {
-    using global::Windows.Foundation;
-    using global::Windows.Storage.Streams;
-
     public static class WindowsRuntimeExtensions
     {
         public static Task<T> AsTask<T>(this IAsyncOperation<T> op) => op.Task;
         public static Stream AsStream(this IRandomAccessStreamWithContentType stream) => stream.Stream;
+    }
+}
+
+namespace System.IO
+{
+    public static class WindowsRuntimeStorageExtensions
+    {
+        public static async Task<Stream> OpenStreamForReadAsync(this StorageFile file) => OpenRead(file.Path);
+
+        internal static FileStream OpenRead(string path) =>
+            new(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete, 4096, true);
     }
 }

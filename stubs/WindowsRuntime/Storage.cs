@@ -1,93 +1,51 @@
 // Stand-in for Windows.Storage: application data, folders and files over the file system.
-namespace Windows.Storage
+namespace Windows.Storage;
+
+public sealed class ApplicationData
 {
-    public sealed class ApplicationData
+    private ApplicationData() { }
+    public static ApplicationData Current { get; } = new();
+
+    public StorageFolder LocalFolder => new(Directory.CreateDirectory(System.IO.Path.Combine(Environment.GetFolderPath(
+        Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Packages", "Prodigi.Launcher",
+        "LocalState")).FullName);
+}
+
+// The *Async methods complete at once; failures come back in the task.
+public sealed class StorageFolder
+{
+    internal StorageFolder(string path) => Path = System.IO.Path.GetFullPath(path);
+    public string Path { get; }
+
+    public async Task<StorageFile> GetFileAsync(string name) => Resolve(Path, name) is { } path && File.Exists(path)
+        ? new StorageFile(path)
+        : throw new FileNotFoundException($"File not found: {name}", System.IO.Path.Combine(Path, name));
+
+    public async Task<StorageFolder> GetFolderAsync(string name) => Resolve(Path, name) is { } path && Directory.Exists(path)
+        ? new StorageFolder(path)
+        : throw new DirectoryNotFoundException($"Folder not found: {name}");
+
+    public async Task<IReadOnlyList<StorageFile>> GetFilesAsync() =>
+        Directory.EnumerateFiles(Path).Select(f => new StorageFile(f)).OrderBy(f => f.Name, StringComparer.OrdinalIgnoreCase).ToList();
+
+    // Joins a relative path; each part is matched case-insensitively as on Windows.
+    internal static string? Resolve(string root, string relative)
     {
-        public static ApplicationData Current { get; } = new();
-        private ApplicationData() { }
-
-        public StorageFolder LocalFolder
+        if (relative.Split('\\', '/').All(p => p.Length == 0 || p == ".")) return null;
+        foreach (string part in relative.Split(['\\', '/'], StringSplitOptions.RemoveEmptyEntries).Where(p => p != "."))
         {
-            get
-            {
-                string path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify),
-                    "Packages", "Prodigi.Launcher", "LocalState");
-                Directory.CreateDirectory(path);
-                return new StorageFolder(path);
-            }
+            string next = System.IO.Path.Combine(root, part);
+            root = part == ".." || File.Exists(next) || Directory.Exists(next) || !Directory.Exists(root) ? next
+                : Directory.EnumerateFileSystemEntries(root)
+                    .FirstOrDefault(e => string.Equals(System.IO.Path.GetFileName(e), part, StringComparison.OrdinalIgnoreCase)) ?? next;
         }
-    }
-
-    public sealed class StorageFolder
-    {
-        internal StorageFolder(string path) { Path = System.IO.Path.GetFullPath(path); }
-        public string Path { get; }
-        public string Name => System.IO.Path.GetFileName(Path.TrimEnd(System.IO.Path.DirectorySeparatorChar));
-
-        public Task<StorageFile> GetFileAsync(string name)
-        {
-            string? path = Resolve(Path, name);
-            return path != null && File.Exists(path)
-                ? Task.FromResult(new StorageFile(path))
-                : Task.FromException<StorageFile>(new FileNotFoundException($"File not found: {name}", System.IO.Path.Combine(Path, name)));
-        }
-
-        public Task<StorageFolder> GetFolderAsync(string name)
-        {
-            string? path = Resolve(Path, name);
-            return path != null && Directory.Exists(path)
-                ? Task.FromResult(new StorageFolder(path))
-                : Task.FromException<StorageFolder>(new DirectoryNotFoundException($"Folder not found: {name}"));
-        }
-
-        public Task<IReadOnlyList<StorageFile>> GetFilesAsync()
-        {
-            IReadOnlyList<StorageFile> files = Directory.EnumerateFiles(Path)
-                .OrderBy(f => System.IO.Path.GetFileName(f), StringComparer.OrdinalIgnoreCase)
-                .Select(f => new StorageFile(f)).ToList();
-            return Task.FromResult(files);
-        }
-
-        // Joins a relative path with '\' or '/' separators; each part is matched case-insensitively as on Windows.
-        internal static string? Resolve(string root, string relative)
-        {
-            if (relative.Split('\\', '/').All(p => p.Length == 0 || p == ".")) return null;
-            string current = root;
-            foreach (string part in relative.Split('\\', '/', StringSplitOptions.RemoveEmptyEntries))
-            {
-                if (part == ".") continue;
-                string next = System.IO.Path.Combine(current, part);
-                if (part != ".." && !File.Exists(next) && !Directory.Exists(next) && Directory.Exists(current))
-                    next = Directory.EnumerateFileSystemEntries(current)
-                        .FirstOrDefault(e => string.Equals(System.IO.Path.GetFileName(e), part, StringComparison.OrdinalIgnoreCase)) ?? next;
-                current = next;
-            }
-            return current;
-        }
-    }
-
-    public sealed class StorageFile
-    {
-        internal StorageFile(string path) { Path = System.IO.Path.GetFullPath(path); }
-        public string Path { get; }
-        public string Name => System.IO.Path.GetFileName(Path);
+        return root;
     }
 }
 
-namespace System.IO
+public sealed class StorageFile
 {
-    public static class WindowsRuntimeStorageExtensions
-    {
-        public static Task<Stream> OpenStreamForReadAsync(this global::Windows.Storage.StorageFile file)
-        {
-            try
-            {
-                return Task.FromResult<Stream>(new FileStream(file.Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete, 4096, true));
-            }
-            catch (Exception ex)
-            {
-                return Task.FromException<Stream>(ex);
-            }
-        }
-    }
+    internal StorageFile(string path) => Path = System.IO.Path.GetFullPath(path);
+    public string Path { get; }
+    public string Name => System.IO.Path.GetFileName(Path);
 }

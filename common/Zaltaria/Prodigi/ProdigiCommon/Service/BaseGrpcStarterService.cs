@@ -74,6 +74,7 @@ public abstract class BaseGrpcStarterService
             return;
         }
 
+        NLogger.Debug($"Event bus: {crossPayload.EventId} from {crossPayload.Sender}", nameof(BaseGrpcStarterService));
         lock (_localPublishers)
         {
             _payloadFromEventBus = crossPayload;

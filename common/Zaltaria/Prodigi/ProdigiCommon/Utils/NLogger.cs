@@ -19,15 +19,23 @@ public static class NLogger
 
     public enum LogDestination { All, File }
 
-    private static LogFactory? _factory;
+    private static bool _configured;
 
     private static Logger GetLogger(LogDestination destination)
     {
-        _factory ??= CreateFactory();
-        return _factory.GetLogger(destination == LogDestination.File ? APP_NAME + ".File" : APP_NAME);
+        if (!_configured)
+        {
+            _configured = true;
+            Configure();
+        }
+
+        return LogManager.GetLogger(destination == LogDestination.File ? APP_NAME + ".File" : APP_NAME);
     }
 
-    private static LogFactory CreateFactory()
+    /// <summary>
+    /// Read once, at the first line logged: APP_NAME and UDP_PORT must be set before it.
+    /// </summary>
+    private static void Configure()
     {
         var config = new LoggingConfiguration();
         const string layout = "${longdate}|${level:uppercase=true}|${event-properties:source}|${message}${onexception:|${exception:format=tostring}}";
@@ -38,10 +46,8 @@ public static class NLogger
             config.AddRuleForAllLevels(new NetworkTarget("udp") { Address = $"udp://127.0.0.1:{port}", Layout = layout }, APP_NAME);
         }
 
-        return new LogFactory { Configuration = config };
+        LogManager.Configuration = config;
     }
-
-    public static void Shutdown() => _factory?.Shutdown();
 
     public static void Trace(string message, string? source = null) => Write(LogLevel.Trace, message, null, source);
 

@@ -14,13 +14,15 @@ public class UserAgreementView : UserControl
     {
         var title = new TextBlock { FontSize = 28, Margin = new(0, 80, 0, 16) };
         title.Bind(TextBlock.TextProperty, new Binding(nameof(BaseUserAgreementViewModel.Title)));
-        var webView = new ContentControl { Height = 400 };
+        var webView = new ContentControl();
         webView.Bind(ContentProperty, new Binding(nameof(BaseUserAgreementViewModel.EmbeddedWebView)));
         var accept = new Button { Content = "Accept", Name = "AcceptButton" };
         accept.Bind(Button.CommandProperty, new Binding(nameof(BaseUserAgreementViewModel.AcceptCommand)));
         var decline = new Button { Content = "Decline", Name = "DeclineButton" };
         decline.Bind(Button.CommandProperty, new Binding(nameof(BaseUserAgreementViewModel.DeclineCommand)));
         var buttons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 16, Children = { decline, accept } };
-        Content = new StackPanel { Margin = new(40), Children = { title, webView, buttons } };
+        DockPanel.SetDock(title, Dock.Top);
+        DockPanel.SetDock(buttons, Dock.Bottom);
+        Content = new DockPanel { Margin = new(40), Children = { title, buttons, webView } };
     }
 }
