@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.Threading;
+using System.Reactive.Linq;
 using Microsoft.Data.Sqlite;
 using Prism.Ioc;
 using Prism.Regions;
@@ -21,11 +21,11 @@ public class LauncherStartTests
     public void OpensTheTitledMainWindowOnTheLicenceAgreementWhileItIsNotAccepted()
     {
         ContainerLocator.Current.Resolve<IAppInitializationService>().SaveLicenseAgreementValue(false);
-        var window = Assert.IsType<MainWindow>(TestApp.Shell);
+        var window = TestApp.Shell!;
         Assert.Equal(LauncherProductInformations.APPLICATIONNAME, window.Title);
 
-        window.Show();
-        Dispatcher.UIThread.RunJobs();
+        TestApp.ShowShell();
+        window.DataContext!.LoadedCommand.Execute().Subscribe();
 
         var page = ContainerLocator.Current.Resolve<IRegionManager>().GetRegion(Regions.MAIN_REGION).ActiveView;
         Assert.IsType<WindowsLicenseAgreementViewModel>(Assert.IsType<LicenseAgreementView>(page).DataContext);

@@ -1,6 +1,7 @@
 using Avalonia;
-using Avalonia.Controls;
+using Zaltaria.Prodigi.Launcher.Windows.Views;
 using Avalonia.Headless;
+using Avalonia.Threading;
 using Microsoft.Data.Sqlite;
 using Zaltaria.Prodigi.ProdigiCommon.Utils.Focus;
 
@@ -11,8 +12,8 @@ using Zaltaria.Prodigi.ProdigiCommon.Utils.Focus;
 namespace Prodigi.Tests;
 
 /// <summary>
-/// Starts the launcher's App as the program does, headless, with the user's data in a folder of
-/// its own holding a legacy database in the application's local folder.
+/// Starts the launcher's App as the program does, headless, with the user's data and temporary files
+/// in a folder of its own holding a legacy database in the application's local folder.
 /// </summary>
 public static class TestApp
 {
@@ -20,11 +21,22 @@ public static class TestApp
 
     public static string LocalFolder => Path.Combine(DataHome, "Packages", "Prodigi.Launcher", "LocalState");
 
-    public static Window? Shell { get; private set; }
+    public static MainWindow? Shell { get; private set; }
+
+    /// <summary>
+    /// Shows the main window; once loaded it starts the services on the named pipe.
+    /// </summary>
+    public static void ShowShell()
+    {
+        Shell!.Show();
+        Dispatcher.UIThread.RunJobs();
+    }
 
     public static AppBuilder BuildAvaloniaApp()
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
+        // The named pipe lives in the temporary folder, so this run's pipe is its own.
+        Environment.SetEnvironmentVariable("TMPDIR", DataHome);
         Directory.CreateDirectory(LocalFolder);
         using (var legacy = new SqliteConnection($"Data Source={Path.Combine(LocalFolder, "prodigi.db")};Pooling=False"))
         {
@@ -36,6 +48,6 @@ public static class TestApp
 
         return LauncherStartup.BuildAvaloniaApp()
                               .UseHeadless(new AvaloniaHeadlessPlatformOptions())
-                              .AfterSetup(_ => Shell = ProdigiFocusDispatcher.MainWindow);
+                              .AfterSetup(_ => Shell = (MainWindow?)ProdigiFocusDispatcher.MainWindow);
     }
 }

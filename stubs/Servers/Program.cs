@@ -8,7 +8,7 @@ for (int i = 0; i + 1 < args.Length; i += 2)
     if (!args[i].StartsWith("--")) throw new ArgumentException("Expected --name value, got: " + args[i]);
     settings[args[i][2..]] = args[i + 1];
 }
-string Setting(string name, string fallback) => settings.TryGetValue(name, out string? value) ? value : fallback;
+string Setting(string name, string fallback) => settings.GetValueOrDefault(name, fallback);
 
 using RSA key = RSA.Create(2048);
 if (settings.TryGetValue("key", out string? keyFile)) key.ImportFromPem(File.ReadAllText(keyFile));
@@ -23,5 +23,6 @@ var options = new StubServerOptions
 };
 string mailDir = Path.GetFullPath(Setting("mail-dir", "mail"));
 await using StubServerHost host = StubServers.Start(Setting("urls", "http://127.0.0.1:5080"), key, mailDir, options);
-Console.WriteLine($"Stand-in servers on {host.Address} (client id {options.ClientId}, code parameter {options.CodeParam}, mail in {mailDir}); Ctrl+C stops.");
+Console.WriteLine($"Stand-in servers on {host.Address} (client id {options.ClientId}, code parameter {options.CodeParam}, " +
+    $"mail in {mailDir}); Ctrl+C stops.");
 await host.WaitForShutdownAsync();

@@ -13,19 +13,19 @@ public interface IAuthorizationCodeGrantConfig
     string RedirectUri { get; set; }
     string Scope { get; set; }
     bool UsePkce { get; set; }
-    /// <summary>Public key that must have signed the ID token (RS256).</summary>
+    // The public key that must have signed the ID token (RS256).
     RSA? SignerKey { get; set; }
 }
 
 public class AuthorizationCodeGrantConfig : IAuthorizationCodeGrantConfig
 {
-    public string AuthzUri { get; set; } = string.Empty;
-    public string TokenUri { get; set; } = string.Empty;
-    public string UserInfoUri { get; set; } = string.Empty;
-    public string ClientID { get; set; } = string.Empty;
+    public string AuthzUri { get; set; } = "";
+    public string TokenUri { get; set; } = "";
+    public string UserInfoUri { get; set; } = "";
+    public string ClientID { get; set; } = "";
     public string? ClientSecret { get; set; }
-    public string RedirectUri { get; set; } = string.Empty;
-    public string Scope { get; set; } = string.Empty;
+    public string RedirectUri { get; set; } = "";
+    public string Scope { get; set; } = "";
     public bool UsePkce { get; set; }
     public RSA? SignerKey { get; set; }
 }

@@ -6,29 +6,17 @@ namespace Tenduke.Client.WinBase;
 
 public abstract class BaseWinClient<TConfig> where TConfig : class
 {
-    private string? computerId;
-
     public TConfig? OAuthConfig { get; set; }
 
-    /// <summary>The last authorization; starts as an empty one (no error, no tokens).</summary>
+    // Starts as an empty authorization (no error, no tokens): the launcher reads Error before any sign-in.
     public IAuthorizationInfo? Authorization { get; set; } = new NoAuthorization();
 
-    /// <summary>Stable id of this machine: SHA-256 hex of /etc/machine-id, else of the machine name.</summary>
-    public string ComputerId => computerId ??= Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(ReadMachineId())));
+    public string ComputerId { get; } = Convert.ToHexStringLower(SHA256.HashData(Encoding.UTF8.GetBytes(MachineId())));
 
     public bool IsAuthorized() => Authorization is { Error: null, AccessTokenResponse: not null };
 
-    private static string ReadMachineId()
-    {
-        try
-        {
-            string id = File.ReadAllText("/etc/machine-id").Trim();
-            if (id.Length > 0) return id;
-        }
-        catch (IOException) { }
-        catch (UnauthorizedAccessException) { }
-        return Environment.MachineName;
-    }
+    private static string MachineId() =>
+        File.Exists("/etc/machine-id") && File.ReadAllText("/etc/machine-id").Trim() is { Length: > 0 } id ? id : Environment.MachineName;
 
     private sealed class NoAuthorization : IAuthorizationInfo
     {

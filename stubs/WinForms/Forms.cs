@@ -15,46 +15,16 @@ public class Control : IDisposable
 {
     public Control() => Controls = new ControlCollection(this);
 
-    public string Text { get; set; } = string.Empty;
+    public string Text { get; set; } = "";
     public bool IsDisposed { get; private set; }
     public Control? Parent { get; internal set; }
     public ControlCollection Controls { get; }
 
-    /// <summary>The form this control sits on (itself for a form), or null.</summary>
-    internal Form? TopForm
-    {
-        get
-        {
-            Control? c = this;
-            while (c != null && c is not Form) c = c.Parent;
-            return c as Form;
-        }
-    }
+    internal Form? TopForm => this as Form ?? Parent?.TopForm;
 
-    /// <summary>Runs the action on the form's pump thread, or on the thread pool when no pump runs.</summary>
     public void BeginInvoke(Action action)
     {
         if (TopForm?.Post(action) != true) ThreadPool.QueueUserWorkItem(_ => action());
-    }
-
-    /// <summary>Runs the action on the form's pump thread and waits for it (inline when no pump runs).</summary>
-    public void Invoke(Action action)
-    {
-        Form? form = TopForm;
-        if (form == null || form.OnPumpThread)
-        {
-            action();
-            return;
-        }
-        ExceptionDispatchInfo? error = null;
-        using var done = new ManualResetEventSlim();
-        if (!form.Post(() => { try { action(); } catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); } finally { done.Set(); } }))
-        {
-            action();
-            return;
-        }
-        done.Wait();
-        error?.Throw();
     }
 
     public virtual void Dispose()
@@ -62,30 +32,19 @@ public class Control : IDisposable
         if (IsDisposed) return;
         IsDisposed = true;
         Dispose(true);
-        GC.SuppressFinalize(this);
     }
 
     protected virtual void Dispose(bool disposing)
     {
-        if (!disposing) return;
         foreach (Control child in Controls.ToList()) child.Dispose();
     }
 
-    public sealed class ControlCollection : Collection<Control>
+    public sealed class ControlCollection(Control owner) : Collection<Control>
     {
-        private readonly Control owner;
-        internal ControlCollection(Control owner) => this.owner = owner;
-
         protected override void InsertItem(int index, Control item)
         {
             item.Parent = owner;
             base.InsertItem(index, item);
-        }
-
-        protected override void RemoveItem(int index)
-        {
-            this[index].Parent = null;
-            base.RemoveItem(index);
         }
     }
 }
@@ -94,8 +53,7 @@ public class Form : Control
 {
     private readonly object gate = new();
     private BlockingCollection<Action>? queue;
-    private Thread? pumpThread;
-    private ExceptionDispatchInfo? pumpError;
+    private Exception? pumpError;
 
     public bool TopMost { get; set; }
     public FormWindowState WindowState { get; set; }
@@ -104,30 +62,26 @@ public class Form : Control
     public System.Drawing.Icon? Icon { get; set; }
     public DialogResult DialogResult { get; set; }
 
-    /// <summary>True from Close (or Dispose) until the next ShowDialog.</summary>
+    // True from Close (or Dispose) until the next ShowDialog.
     internal bool IsClosed { get; private set; }
-    internal bool OnPumpThread => Thread.CurrentThread == pumpThread;
 
     public event EventHandler? Shown;
 
-    /// <summary>Pumps the form's work on a new thread until Close or Dispose; returns DialogResult (Cancel when none was set).</summary>
     public DialogResult ShowDialog()
     {
         ObjectDisposedException.ThrowIf(IsDisposed, this);
-        BlockingCollection<Action> work;
+        var work = new BlockingCollection<Action> { () => OnShown(EventArgs.Empty) };
         lock (gate)
         {
-            work = queue = new BlockingCollection<Action>();
+            queue = work;
             IsClosed = false;
-            pumpError = null;
-            DialogResult = DialogResult.None;
-            pumpThread = new Thread(() => Pump(work)) { IsBackground = true, Name = "Form pump: " + Text };
         }
-        work.Add(() => OnShown(EventArgs.Empty));
-        pumpThread.Start();
-        pumpThread.Join();
-        lock (gate) pumpThread = null;
-        pumpError?.Throw();
+        pumpError = null;
+        DialogResult = DialogResult.None;
+        var pump = new Thread(() => Pump(work)) { IsBackground = true };
+        pump.Start();
+        pump.Join();
+        if (pumpError != null) ExceptionDispatchInfo.Throw(pumpError);
         if (DialogResult == DialogResult.None) DialogResult = DialogResult.Cancel;
         return DialogResult;
     }
@@ -149,12 +103,11 @@ public class Form : Control
         base.Dispose(disposing);
     }
 
-    /// <summary>Queues work for the pump; false when no pump is running.</summary>
     internal bool Post(Action action)
     {
         lock (gate)
         {
-            if (queue == null || queue.IsAddingCompleted || pumpThread == null) return false;
+            if (queue is not { IsAddingCompleted: false }) return false;
             queue.Add(action);
             return true;
         }
@@ -169,20 +122,15 @@ public class Form : Control
         }
         catch (Exception ex)
         {
-            pumpError = ExceptionDispatchInfo.Capture(ex);
+            pumpError = ex;
             Close();
         }
     }
 
-    /// <summary>Lets awaits started on the pump thread resume there while the form is shown.</summary>
+    // Lets awaits started on the pump thread resume there while the form is shown.
     private sealed class PumpContext(Form form) : SynchronizationContext
     {
-        public override void Post(SendOrPostCallback d, object? state)
-        {
-            if (!form.Post(() => d(state))) ThreadPool.QueueUserWorkItem(_ => d(state));
-        }
-
-        public override void Send(SendOrPostCallback d, object? state) => form.Invoke(() => d(state));
+        public override void Post(SendOrPostCallback d, object? state) => form.BeginInvoke(() => d(state));
 
         public override SynchronizationContext CreateCopy() => this;
     }
