@@ -24,5 +24,24 @@ public class UserAgreementView : UserControl
         DockPanel.SetDock(title, Dock.Top);
         DockPanel.SetDock(buttons, Dock.Bottom);
         Content = new DockPanel { Margin = new(40), Children = { title, buttons, webView } };
+        DataContextChanged += (_, _) =>
+        {
+            if (DataContext is not BaseUserAgreementViewModel viewModel)
+            {
+                return;
+            }
+
+            viewModel.EnableAcceptButton = () => accept.IsEnabled = true;
+            viewModel.FocusNext = () => accept.Focus();
+            viewModel.FocusPrevious = () => decline.Focus();
+            viewModel.FocusWebView = () => webView.Focus();
+            viewModel.DisplayNativeControl = () => webView.IsVisible = true;
+            viewModel.OverlayPositionAnchor = () => webView;
+            viewModel.OnWebViewKeyDown = e =>
+            {
+                e.RoutedEvent = KeyDownEvent;
+                RaiseEvent(e);
+            };
+        };
     }
 }
