@@ -35,7 +35,7 @@ public static class TestApp
         }
 
         return LauncherStartup.BuildAvaloniaApp()
-                              .UseHeadless(new AvaloniaHeadlessPlatformOptions())
+                              .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
                               .AfterSetup(_ => Shell = ProdigiFocusDispatcher.MainWindow);
     }
 }
