@@ -47,7 +47,7 @@ public static class TestApp
         }
 
         return LauncherStartup.BuildAvaloniaApp()
-                              .UseHeadless(new AvaloniaHeadlessPlatformOptions())
+                              .UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
                               .AfterSetup(_ => Shell = (MainWindow?)ProdigiFocusDispatcher.MainWindow);
     }
 }
