@@ -149,7 +149,7 @@ public static class StubServers
         JsonNode? message;
         try
         {
-            message = JsonNode.Parse(body)?["message"];
+            message = JsonNode.Parse(body, new JsonNodeOptions { PropertyNameCaseInsensitive = true })?["message"];
         }
         catch (JsonException)
         {

@@ -59,7 +59,7 @@ public abstract class LauncherBaseMainWindowViewModel : BaseMainWindowViewModel
 
     /// <summary>
     /// Once the window is up (after the legacy database has moved), starts the services on the named
-    /// pipe, once per process, and opens the first page.
+    /// pipe and the crash-log watch, once per process, and opens the first page.
     /// </summary>
     private void OnLoaded()
     {
@@ -67,6 +67,7 @@ public abstract class LauncherBaseMainWindowViewModel : BaseMainWindowViewModel
         {
             _servicesStarted = true;
             ContainerLocator.Current.Resolve<IGrpcStarterService>().Start();
+            ContainerLocator.Current.Resolve<ILogsService>();
         }
 
         _regionManager.RequestNavigate(Regions.MAIN_REGION,
