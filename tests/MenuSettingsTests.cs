@@ -76,7 +76,13 @@ public class MenuSettingsTests
         await Press(brightness, ControlAction.Previous);
         Assert.Equal(60, system.GetScreenBrightness());
         Assert.Equal("Screen brightness 60", brightness.Title);
-        var saved = await ContainerLocator.Current.Resolve<IProdigiSettingServiceClient>().GetSettingAsync(SettingScope.SYSTEM, Settings.prodigi_screen_brightness);
+        string? saved = null;
+        for (var i = 0; i < 50 && saved != "60"; i++)
+        {
+            await Task.Delay(100);
+            saved = await ContainerLocator.Current.Resolve<IProdigiSettingServiceClient>().GetSettingAsync(SettingScope.SYSTEM, Settings.prodigi_screen_brightness);
+        }
+
         Assert.Equal("60", saved);
 
         system.SetCursorSize(1);

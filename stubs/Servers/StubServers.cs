@@ -103,7 +103,7 @@ public static class StubServers
             JsonNode? message = null;
             try
             {
-                message = JsonNode.Parse(body)?["message"];
+                message = JsonNode.Parse(body, new JsonNodeOptions { PropertyNameCaseInsensitive = true })?["message"];
             }
             catch (JsonException)
             {
