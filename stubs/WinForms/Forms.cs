@@ -1,4 +1,4 @@
-// Stand-in for Windows Forms: a form whose ShowDialog pumps queued work on a thread of its own; nothing is drawn.
+// Stand-in for Windows Forms: a form whose ShowDialog pumps queued work on the calling thread, as Windows Forms' modal loop does; nothing is drawn.
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.Runtime.ExceptionServices;
@@ -78,9 +78,7 @@ public class Form : Control
         }
         pumpError = null;
         DialogResult = DialogResult.None;
-        var pump = new Thread(() => Pump(work)) { IsBackground = true };
-        pump.Start();
-        pump.Join();
+        Pump(work);
         if (pumpError != null) ExceptionDispatchInfo.Throw(pumpError);
         if (DialogResult == DialogResult.None) DialogResult = DialogResult.Cancel;
         return DialogResult;
@@ -115,6 +113,7 @@ public class Form : Control
 
     private void Pump(BlockingCollection<Action> work)
     {
+        SynchronizationContext? caller = SynchronizationContext.Current;
         SynchronizationContext.SetSynchronizationContext(new PumpContext(this));
         try
         {
@@ -124,6 +123,10 @@ public class Form : Control
         {
             pumpError = ex;
             Close();
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(caller);
         }
     }
 

@@ -1,7 +1,7 @@
 namespace Zaltaria.Prodigi.ProdigiCommon.Models.Auth;
 
 /// <summary>
-/// The sign-in server's addresses, read from the "Tenduke" section of appsettings.json.
+/// The sign-in server's addresses, given to ITendukeAuthClient.Configure.
 /// InvitationUri and ActivationUri are templates taking the activation code as {0} and the escaped
 /// e-mail as {1}.
 /// </summary>
