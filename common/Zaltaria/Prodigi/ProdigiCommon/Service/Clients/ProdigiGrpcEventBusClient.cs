@@ -1,4 +1,5 @@
 using EventBusProto;
+using System.Reactive.Disposables;
 using Grpc.Core;
 using Zaltaria.Prodigi.Grpc.Generator;
 using Zaltaria.Prodigi.ProdigiCommon.Utils;
@@ -27,7 +28,7 @@ public sealed class ProdigiGrpcEventBusClient : IProdigiGrpcEventBusClient
         _ = Task.Run(async () =>
         {
             // The stream is opened again after a failure, for as long as the subscription lives.
-            while (!cancellation.IsCancelled())
+            while (!cancellation.IsCancellationRequested)
             {
                 try
                 {
@@ -37,7 +38,7 @@ public sealed class ProdigiGrpcEventBusClient : IProdigiGrpcEventBusClient
                         onEvent(call.ResponseStream.Current);
                     }
                 }
-                catch (Exception ex) when (!cancellation.IsCancelled())
+                catch (Exception ex) when (!cancellation.IsCancellationRequested)
                 {
                     NLogger.Debug("Event bus subscription lost: " + ex.Message, nameof(ProdigiGrpcEventBusClient));
                     await Task.Delay(1000).ConfigureAwait(false);
@@ -48,21 +49,7 @@ public sealed class ProdigiGrpcEventBusClient : IProdigiGrpcEventBusClient
                 }
             }
         });
-        return cancellation;
-    }
-}
-
-internal static class CancellationExtensions
-{
-    public static bool IsCancelled(this CancellationTokenSource source)
-    {
-        try
-        {
-            return source.IsCancellationRequested;
-        }
-        catch (ObjectDisposedException)
-        {
-            return true;
-        }
+        // Disposing the subscription cancels the stream; disposing the source alone would not.
+        return Disposable.Create(cancellation.Cancel);
     }
 }
