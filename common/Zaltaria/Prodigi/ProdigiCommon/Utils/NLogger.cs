@@ -1,7 +1,8 @@
 using NLog;
 using NLog.Config;
 using NLog.Targets;
-using Windows.Storage;
+using Zaltaria.Prodigi.Common.Wrappers.Storage;
+using Zaltaria.Prodigi.Common.Wrappers.Storage.Enums;
 
 namespace Zaltaria.Prodigi.ProdigiCommon.Utils;
 
@@ -39,7 +40,7 @@ public static class NLogger
     {
         var config = new LoggingConfiguration();
         const string layout = "${longdate}|${level:uppercase=true}|${event-properties:source}|${message}${onexception:|${exception:format=tostring}}";
-        var logsFolder = Path.Combine(ApplicationData.Current.LocalFolder.Path, "Logs");
+        var logsFolder = new LocalApplicationData().GetFolderPath(FolderType.Logs);
         config.AddRuleForAllLevels(new FileTarget("file") { FileName = Path.Combine(logsFolder, APP_NAME + ".log"), Layout = layout });
         if (int.TryParse(UDP_PORT, out var port))
         {

@@ -1,3 +1,4 @@
+using System.Buffers.Text;
 using System.Net.Http.Headers;
 using System.Text;
 using Google.Protobuf.WellKnownTypes;
@@ -27,8 +28,7 @@ public sealed class LicenseAuthService(ITendukeAuthClient tendukeAuthClient, ICo
         if (tendukeAuthClient.AuthToken?.IdToken is { } idToken)
         {
             // The token's signature was checked at sign-in; its payload is the middle part.
-            var payload = idToken.Split('.')[1].Replace('-', '+').Replace('_', '/');
-            var claims = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload.PadRight((payload.Length + 3) / 4 * 4, '='))));
+            var claims = JObject.Parse(Encoding.UTF8.GetString(Base64Url.DecodeFromChars(idToken.Split('.')[1])));
             reply.Session = new UserSession
             {
                 UserInformation = new UserInformation { Id = (string?)claims["sub"] ?? string.Empty, Email = (string?)claims["email"] ?? string.Empty }

@@ -17,9 +17,7 @@ public abstract class IntPickerMenuItemViewModel : AbstractMenuItemViewModel
 {
     public static TimeSpan DebounceDelay { get; set; } = TimeSpan.FromMilliseconds(300);
 
-    protected readonly Func<ReadableString> _displayNameFunc;
     protected readonly IProdigiSettingServiceClient _settingServiceClient;
-    protected readonly IEventAggregator _eventAggregator;
     protected readonly IProdigiTtsServiceClient _ttsServiceClient;
     protected readonly ISoundPlayer _soundPlayer;
     protected readonly IProdigiButtonFactory _buttonFactory;
@@ -33,9 +31,7 @@ public abstract class IntPickerMenuItemViewModel : AbstractMenuItemViewModel
         IContextMenuItemFactory contextMenuItemFactory, IEventAggregator eventAggregator, IProdigiTtsServiceClient ttsServiceClient,
         ISoundPlayer soundPlayer, IProdigiButtonFactory buttonFactory)
     {
-        _displayNameFunc = displayNameFunc;
         _settingServiceClient = settingServiceClient;
-        _eventAggregator = eventAggregator;
         _ttsServiceClient = ttsServiceClient;
         _soundPlayer = soundPlayer;
         _buttonFactory = buttonFactory;
