@@ -2,11 +2,13 @@ using System.ComponentModel;
 
 namespace Zaltaria.Prodigi.Common.Windows.Wrappers.Authorization;
 
+// The descriptions are the hidden string table's keys, as its stand-in gives them: the errors
+// AuthorizationFlow sets in its response check and its list check, in that order.
 public enum AuthorizationError
 {
-    [Description("activation_restricted")]
+    [Description("-955575449")]
     ActivationRestricted,
 
-    [Description("activation_not_found")]
+    [Description("-955575432")]
     ActivationNotFound
 }
