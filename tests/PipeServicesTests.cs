@@ -49,13 +49,15 @@ public class PipeServicesTests
         var bus = new GrpcEventBusService.GrpcEventBusServiceClient(PipeClient.Channel);
         using var stop = new CancellationTokenSource();
         var seen = ReadBus(bus, stop.Token);
-        CrossApplicationEventPayload? authorized = null, featureLock = null, windowMode = null, ocr = null;
-        events.GetEvent<IsLauncherAuthorizedEvent>().Subscribe(p => authorized = p);
-        events.GetEvent<FeatureLockStateChangedEvent>().Subscribe(p => featureLock = p);
+        var delivered = new List<string>();
+        CrossApplicationEventPayload? windowMode = null;
+        var ids = new[] { nameof(IsLauncherAuthorizedEvent), nameof(FeatureLockStateChangedEvent), nameof(RunOcrAsynchronouslyEvent) };
+        events.GetEvent<IsLauncherAuthorizedEvent>().Subscribe(p => { lock (delivered) delivered.Add(p.EventId + p.Data); });
+        events.GetEvent<FeatureLockStateChangedEvent>().Subscribe(p => { lock (delivered) delivered.Add(p.EventId + p.Data); });
+        events.GetEvent<RunOcrAsynchronouslyEvent>().Subscribe(p => { lock (delivered) delivered.Add(p.EventId + p.Data); });
         events.GetEvent<WindowModeChangedEvent>().Subscribe(p => windowMode = p);
-        events.GetEvent<RunOcrAsynchronouslyEvent>().Subscribe(p => ocr = p);
 
-        foreach (var id in new[] { nameof(IsLauncherAuthorizedEvent), nameof(FeatureLockStateChangedEvent), nameof(RunOcrAsynchronouslyEvent) })
+        foreach (var id in ids)
         {
             bus.Publish(new CrossApplicationEventPayload { EventId = id, Data = "1", Sender = "Prodigi.Camera.Windows" });
         }
@@ -64,17 +66,21 @@ public class PipeServicesTests
         var settings = new GrpcSettingService.GrpcSettingServiceClient(PipeClient.Channel);
         settings.SetSetting(new SettingValue { Scope = SettingScope.LAUNCHER, Key = "k", Value = "v" });
 
-        Assert.Equal("1", Received(() => authorized).Data);
-        Assert.Equal("1", Received(() => featureLock).Data);
-        Assert.Equal("1", Received(() => ocr).Data);
         Assert.Null(windowMode);
         Assert.Equal("v", settings.GetSetting(new SettingRequest { Scope = SettingScope.LAUNCHER, Key = "k" }).Value);
         Received(() => seen.Contains(nameof(ColorThemeChanged)) ? seen : null);
         stop.Cancel();
+        Received(() => { lock (delivered) return delivered.Count >= ids.Length ? delivered : null; });
+        lock (delivered)
+        {
+            // Each event from the bus is delivered locally once.
+            Assert.Equal(ids.Select(id => id + "1"), delivered);
+        }
+
         lock (seen)
         {
             // The launcher sends its own event once and sends nothing from the bus back to it.
-            Assert.Equal(new[] { nameof(IsLauncherAuthorizedEvent), nameof(FeatureLockStateChangedEvent), nameof(RunOcrAsynchronouslyEvent), nameof(ColorThemeChanged) }, seen);
+            Assert.Equal(ids.Append(nameof(ColorThemeChanged)), seen);
         }
     }
 

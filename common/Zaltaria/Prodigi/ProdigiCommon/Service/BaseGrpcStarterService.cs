@@ -20,6 +20,7 @@ public abstract class BaseGrpcStarterService
     private readonly List<Action> _localUnsubscribers = [];
     private IDisposable? _eventBusSubscription;
     private CrossApplicationEventPayload? _payloadFromEventBus;
+    private bool _payloadFromEventBusPublished;
 
     protected BaseGrpcStarterService(IProdigiGrpcEventBusClient prodigiGrpcEventBusClient, IEventAggregator eventAggregator,
         IConfiguration configuration)
@@ -46,8 +47,12 @@ public abstract class BaseGrpcStarterService
         _localPublishers[typeof(TEvent).Name] = localEvent.Publish;
         var token = localEvent.Subscribe(payload =>
         {
-            // An event that came from the bus is not sent back to it.
-            if (!ReferenceEquals(payload, _payloadFromEventBus))
+            // An event that came from the bus is not sent back to it, and is noted as published.
+            if (ReferenceEquals(payload, _payloadFromEventBus))
+            {
+                _payloadFromEventBusPublished = true;
+            }
+            else
             {
                 _prodigiGrpcEventBusClient.Publish(payload);
             }
@@ -56,11 +61,11 @@ public abstract class BaseGrpcStarterService
     }
 
     /// <summary>
-    /// Publishes the local event named by the payload.
+    /// Publishes the local event named by the payload, unless an override already published it.
     /// </summary>
     protected virtual void PropagateEvents(CrossApplicationEventPayload crossPayload)
     {
-        if (_localPublishers.TryGetValue(crossPayload.EventId, out var publish))
+        if (!_payloadFromEventBusPublished && _localPublishers.TryGetValue(crossPayload.EventId, out var publish))
         {
             publish(crossPayload);
         }
@@ -78,6 +83,7 @@ public abstract class BaseGrpcStarterService
         lock (_localPublishers)
         {
             _payloadFromEventBus = crossPayload;
+            _payloadFromEventBusPublished = false;
             try
             {
                 PropagateEvents(crossPayload);

@@ -29,6 +29,7 @@ public abstract class LauncherBaseMainWindowViewModel : BaseMainWindowViewModel
     protected readonly IRegionManager _regionManager;
     protected readonly IEventAggregator _eventAggregator;
     protected readonly IAppInitializationService _appInitializationService;
+    private readonly IGrpcStarterService _grpcStarterService;
 
     protected LauncherBaseMainWindowViewModel(IRegionManager regionManager, IConfiguration configuration, IEventAggregator eventAggregator,
         IAppInitializationService appInitializationService, IProdigiTtsServiceClient ttsServiceClient, IProdigiHotkeyService hotkeyService,
@@ -38,6 +39,8 @@ public abstract class LauncherBaseMainWindowViewModel : BaseMainWindowViewModel
         _regionManager = regionManager;
         _eventAggregator = eventAggregator;
         _appInitializationService = appInitializationService;
+        // Made with the shell, so its Exit handler runs before App's, which shuts logging down.
+        _grpcStarterService = ContainerLocator.Current.Resolve<IGrpcStarterService>();
         LoadedCommand = ReactiveCommand.Create(OnLoaded);
     }
 
@@ -66,7 +69,7 @@ public abstract class LauncherBaseMainWindowViewModel : BaseMainWindowViewModel
         if (!_servicesStarted)
         {
             _servicesStarted = true;
-            ContainerLocator.Current.Resolve<IGrpcStarterService>().Start();
+            _grpcStarterService.Start();
             ContainerLocator.Current.Resolve<ILogsService>();
         }
 
