@@ -41,10 +41,14 @@ public class MenuSettingsTests
         }
     }
 
-    private static Task Press(IntPickerMenuItemWindowsViewModel item, ControlAction action)
+    /// <summary>
+    /// As a button does: the command runs only while it can execute.
+    /// </summary>
+    private static void Press(IntPickerMenuItemWindowsViewModel item, ControlAction action)
     {
-        item.ButtonBanner.Buttons[action == ControlAction.Previous ? 0 : 1].Command.Execute(null);
-        return Task.Delay(300);
+        var command = item.ButtonBanner.Buttons[action == ControlAction.Previous ? 0 : 1].Command;
+        Assert.True(command.CanExecute(null));
+        command.Execute(null);
     }
 
     [AvaloniaFact]
@@ -64,32 +68,40 @@ public class MenuSettingsTests
     }
 
     [AvaloniaFact]
-    public async Task AStepSetsTheSystemValueAtOnceThenSavesItAndAtALimitOnlyTheBoundarySoundPlays()
+    public async Task QuickStepsSetTheSystemValueEachTimeThenOnlyTheLastIsSavedAndAtALimitOnlyTheBoundarySoundPlays()
     {
         TestApp.ShowShell();
-        IntPickerMenuItemViewModel.DebounceDelay = TimeSpan.FromMilliseconds(10);
+        IntPickerMenuItemViewModel.DebounceDelay = TimeSpan.FromMilliseconds(300);
         var system = ContainerLocator.Current.Resolve<IOperatingSystemSettingsController>();
-        system.SetScreenBrightness(50);
+        var settings = ContainerLocator.Current.Resolve<IProdigiSettingServiceClient>();
+        system.SetScreenBrightness(30);
         var (brightness, sounds) = MenuItem(Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_screen_brightness);
-        Assert.Equal("Screen brightness 50", brightness.Title);
+        Assert.Equal("Screen brightness 30", brightness.Title);
 
-        await Press(brightness, ControlAction.Previous);
-        Assert.Equal(60, system.GetScreenBrightness());
-        Assert.Equal("Screen brightness 60", brightness.Title);
-        string? saved = null;
-        for (var i = 0; i < 50 && saved != "60"; i++)
+        Press(brightness, ControlAction.Previous);
+        Assert.Equal(40, system.GetScreenBrightness());
+        await Task.Delay(100);
+        Press(brightness, ControlAction.Previous);
+        Assert.Equal(50, system.GetScreenBrightness());
+        var saved = new List<string>();
+        for (var i = 0; i < 100 && saved.LastOrDefault() != "50"; i++)
         {
-            await Task.Delay(100);
-            saved = await ContainerLocator.Current.Resolve<IProdigiSettingServiceClient>().GetSettingAsync(SettingScope.SYSTEM, Settings.prodigi_screen_brightness);
+            await Task.Delay(20);
+            saved.Add(await settings.GetSettingAsync(SettingScope.SYSTEM, Settings.prodigi_screen_brightness));
         }
 
-        Assert.Equal("60", saved);
+        // The first step is never saved: the second came within the delay.
+        Assert.Equal("50", saved.Last());
+        Assert.DoesNotContain("40", saved);
+        Assert.Equal("Screen brightness 50", brightness.Title);
 
         system.SetCursorSize(1);
         var (cursor, cursorSounds) = MenuItem(Zaltaria.GeneratedMenu.MenuItemKeys.SETTING_cursor_size);
-        await Press(cursor, ControlAction.Next);
+        Press(cursor, ControlAction.Next);
+        await Task.Delay(100);
+        Press(cursor, ControlAction.Next);
         Assert.Equal(1, system.GetCursorSize());
-        Assert.Equal([PlayableSoundEffect.MenuLabelIntPickerValue], sounds.Played);
-        Assert.Equal([PlayableSoundEffect.BoundaryHit], cursorSounds.Played);
+        Assert.Equal([PlayableSoundEffect.MenuLabelIntPickerValue, PlayableSoundEffect.MenuLabelIntPickerValue], sounds.Played);
+        Assert.Equal([PlayableSoundEffect.BoundaryHit, PlayableSoundEffect.BoundaryHit], cursorSounds.Played);
     }
 }

@@ -11,6 +11,8 @@ namespace Prodigi.Grpc.Service.Services;
 /// </summary>
 public sealed class SettingService : GrpcSettingService.GrpcSettingServiceBase
 {
+    private static readonly object SetSettingLock = new();
+
     public override Task<ExternalApps> GetPinnedExternalApps(Empty request, ServerCallContext context)
     {
         var apps = new ExternalApps();
@@ -75,9 +77,12 @@ public sealed class SettingService : GrpcSettingService.GrpcSettingServiceBase
             ? new SettingValue { Scope = value.Scope, Key = value.Key, Value = value.Value }
             : new SettingValue());
 
+    /// <summary>
+    /// Calls that overlap are taken one at a time, so a setting keeps a single row.
+    /// </summary>
     public override Task<Empty> SetSetting(SettingValue request, ServerCallContext context)
     {
-        DataContext.With(db =>
+        lock (SetSettingLock) DataContext.With(db =>
         {
             var value = db.SettingValues.FirstOrDefault(s => s.Scope == request.Scope && s.Key == request.Key);
             if (value is null)

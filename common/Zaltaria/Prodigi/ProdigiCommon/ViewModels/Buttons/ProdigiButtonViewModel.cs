@@ -7,5 +7,6 @@ public sealed class ProdigiButtonViewModel(string text, Func<Task> execute)
 {
     public string Text { get; } = text;
 
-    public ICommand Command { get; } = ReactiveCommand.CreateFromTask(execute);
+    // Each press runs at once, even while an earlier press's task still waits.
+    public ICommand Command { get; } = ReactiveCommand.Create(() => { _ = execute(); });
 }
