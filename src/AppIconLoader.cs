@@ -47,7 +47,8 @@ internal static class AppIconLoader
             }
 
             icon ??= IconExtractor.GetSystemIcon(IconExtractor.LargeIconSize);
-            return icon.GetIconBitmap();
+            using (icon)
+                return icon.GetIconBitmap();
 
         }
         catch
@@ -118,7 +119,8 @@ internal static class AppIconLoader
     public static Bitmap? GetIconBitmap(this Icon icon)
     {
         using var stream = new System.IO.MemoryStream();
-        icon.ToBitmap().Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+        using (var bitmap = icon.ToBitmap())
+            bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
         // Rewind so the Avalonia bitmap decodes the PNG from its start.
         stream.Position = 0;
         return new Bitmap(stream);

@@ -69,25 +69,31 @@ public sealed class AuthorizationFlow : Authorization<IAuthorizationCodeGrantCon
         Uri uri = BuildAuthorizationUri(args);
         browserWindow = CreateBrowserWindow(uri, args.GetNetworkQuality());
         OnBeforeAuthorization(args, uri);
-        DialogResult dialogResult = browserWindow.ShowDialog();
-        if (dialogResult == DialogResult.Abort)
+        try
         {
-            OnFailed();
+            DialogResult dialogResult = browserWindow.ShowDialog();
+            if (dialogResult == DialogResult.Abort)
+            {
+                OnFailed();
+            }
+            else if (dialogResult != DialogResult.OK)
+            {
+                OnCancelled(args, uri);
+            }
+            else
+            {
+                NameValueCollection responseParameters = ParseResponseParameters(browserWindow.ResponseUri);
+                OnAfterAuthorization(args, uri, responseParameters);
+                result = ReadAuthorizationResponse(args, responseParameters);
+            }
         }
-        else if (dialogResult != DialogResult.OK)
+        finally
         {
-            OnCancelled(args, uri);
+            // The field is disposed and nulled, also when reading the response throws, so that
+            // late browser events stop acting on a closed window.
+            browserWindow?.Dispose();
+            browserWindow = null;
         }
-        else
-        {
-            NameValueCollection responseParameters = ParseResponseParameters(browserWindow.ResponseUri);
-            OnAfterAuthorization(args, uri, responseParameters);
-            result = ReadAuthorizationResponse(args, responseParameters);
-        }
-        // The field is disposed and nulled so that late browser events stop acting on a closed
-        // window.
-        browserWindow?.Dispose();
-        browserWindow = null;
         return result;
     }
 
@@ -102,23 +108,29 @@ public sealed class AuthorizationFlow : Authorization<IAuthorizationCodeGrantCon
             ? new Uri(args.GetRegisterUrl())
             : new Uri(args.GetActivationUrl());
         browserWindow = CreateBrowserWindow(activationUri, args.GetNetworkQuality());
-        DialogResult dialogResult = browserWindow.ShowDialog();
-        if (dialogResult == DialogResult.Abort)
+        try
         {
-            OnFailed();
+            DialogResult dialogResult = browserWindow.ShowDialog();
+            if (dialogResult == DialogResult.Abort)
+            {
+                OnFailed();
+            }
+            else if (dialogResult != DialogResult.OK)
+            {
+                OnCancelled(args, authorizationUri);
+            }
+            else
+            {
+                NameValueCollection responseParameters = ParseResponseParameters(browserWindow.ResponseUri);
+                OnAfterAuthorization(args, authorizationUri, responseParameters);
+                result = ReadAuthorizationResponse(args, responseParameters);
+            }
         }
-        else if (dialogResult != DialogResult.OK)
+        finally
         {
-            OnCancelled(args, authorizationUri);
+            browserWindow?.Dispose();
+            browserWindow = null;
         }
-        else
-        {
-            NameValueCollection responseParameters = ParseResponseParameters(browserWindow.ResponseUri);
-            OnAfterAuthorization(args, authorizationUri, responseParameters);
-            result = ReadAuthorizationResponse(args, responseParameters);
-        }
-        browserWindow?.Dispose();
-        browserWindow = null;
         return result;
     }
 

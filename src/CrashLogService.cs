@@ -33,6 +33,7 @@ public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launch
 	private readonly IEmailService _emailService;
 	private readonly IConfiguration _configuration;
 	private readonly ISettingsExportService _settingsExportService;
+	private readonly SemaphoreSlim _checkLock = new(1, 1);
 
 	public CrashLogService(Zaltaria.Prodigi.Launcher.Service.Repositories.ICrashLogsRepository crashLogsRepository, IEventAggregator eventAggregator, ILocalApplicationData localApplicationData,
 		IOperatingSystemInformationController osInfoController, IEmailService eMailService, IConfiguration graphConfig, ISettingsExportService settingsExportService)
@@ -46,10 +47,17 @@ public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launch
 		_settingsExportService = settingsExportService;
 		// Each written entry triggers an automatic scan with includeAllLogs set to true, so logs
 		// from the prompt application are skipped. The async lambda is fire-and-forget, so
-		// exceptions from it are not returned to the publisher.
+		// exceptions from it are logged here and not returned to the publisher.
 		_eventAggregator.GetEvent<EntryWrittenEvent>().Subscribe(async () =>
 		{
-			await this.CheckForCrashLogs(true);
+			try
+			{
+				await this.CheckForCrashLogs(true);
+			}
+			catch (Exception ex)
+			{
+				NLogger.Error("automatic crash log check failed", ex, source: nameof(CrashLogService));
+			}
 		});
 	}
 
@@ -100,28 +108,37 @@ public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launch
 
 	private async Task<bool> CheckForCrashLogs(bool includeAllLogs)
 	{
-		var count = 0;
-		foreach (var crashLog in _operatingSystemInformationController.GetCrashLogs())
+		// Checks run one at a time, so a log that one check stores is seen as stored by the next.
+		await _checkLock.WaitAsync();
+		try
 		{
-			// The repository check runs first and short-circuits, so a log already stored is never
-			// filtered, stored or written again.
-			if (!await _crashLogsRepository.CrashLogExistsAsync(crashLog) &&
-				!FilterLog(includeAllLogs, crashLog))
+			var count = 0;
+			foreach (var crashLog in _operatingSystemInformationController.GetCrashLogs())
 			{
-				await _crashLogsRepository.AddCrashLogAsync(crashLog);
-				// A null message is written as an empty file.
-				await _localApplicationData.CreateFileAsync(crashLog.Message ?? string.Empty, GetFileName(crashLog), FolderType.Logs);
-				count++;
+				// The repository check runs first and short-circuits, so a log already stored is never
+				// filtered, stored or written again.
+				if (!await _crashLogsRepository.CrashLogExistsAsync(crashLog) &&
+					!FilterLog(includeAllLogs, crashLog))
+				{
+					await _crashLogsRepository.AddCrashLogAsync(crashLog);
+					// A null message is written as an empty file.
+					await _localApplicationData.CreateFileAsync(crashLog.Message ?? string.Empty, GetFileName(crashLog), FolderType.Logs);
+					count++;
+				}
 			}
+			bool yes = count > 0;
+			if (yes)
+			{
+				NLogger.Info($"found {count} new crashlogs", nameof(CrashLogService));
+				// The flag tells listeners whether the scan was automatic or manual.
+				this._eventAggregator.GetEvent<CrashLogsDialogEvent>().Publish(includeAllLogs);
+			}
+			return yes;
 		}
-		bool yes = count > 0;
-		if (yes)
+		finally
 		{
-			NLogger.Info($"found {count} new crashlogs", nameof(CrashLogService));
-			// The flag tells listeners whether the scan was automatic or manual.
-			this._eventAggregator.GetEvent<CrashLogsDialogEvent>().Publish(includeAllLogs);
+			_checkLock.Release();
 		}
-		return yes;
 	}
 
 	/// <summary>

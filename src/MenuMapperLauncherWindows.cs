@@ -59,6 +59,6 @@ public sealed class MenuMapperLauncherWindows : MenuMapperLauncher
             };
         }
         
-        return base.ToViewModel(menuItem, actionDictionary, contextMenuActionDictionary, false);
+        return base.ToViewModel(menuItem, actionDictionary, contextMenuActionDictionary, isForContextMenu);
     }
 }

@@ -86,6 +86,7 @@ internal sealed class TendukeAuthorizer : ITendukeAuthClient
             _authorizationCodeGrantConfig.SignerKey = signerKeyPublicKey;
             
             //Subscribe to the creation of the browser window and begin the authorization
+            _pkceClient.BrowserWindowInitialized -= ClientOnInitializeBrowserWindow;
             _pkceClient.BrowserWindowInitialized += ClientOnInitializeBrowserWindow;
 
             _pkceClient.Authorize(networkStatus);
@@ -104,6 +105,7 @@ internal sealed class TendukeAuthorizer : ITendukeAuthClient
             
             _authorizationCodeGrantConfig.SignerKey = signerKeyPublicKey;
             
+            _pkceClient.BrowserWindowInitialized -= ClientOnInitializeBrowserWindow;
             _pkceClient.BrowserWindowInitialized += ClientOnInitializeBrowserWindow;
 
             _pkceClient.Activate(activationInfo, networkQuality, _tendukeConfiguration);

@@ -14,6 +14,7 @@ using Zaltaria.Prodigi.Common.Wrappers.Systems;
 using Zaltaria.Prodigi.Launcher.Service;
 using Zaltaria.Prodigi.Launcher.Service.Interfaces;
 using Zaltaria.Prodigi.ProdigiCommon.Constants;
+using Zaltaria.Prodigi.ProdigiCommon.Data;
 using Zaltaria.Prodigi.ProdigiCommon.Events;
 using Zaltaria.Prodigi.ProdigiCommon.Utils;
 
@@ -59,6 +60,13 @@ public class CrashLogsTests
         Assert.Equal([true, false], flags);
         Assert.Equal("m", File.ReadAllText(prompt));
         Assert.False(await logs.CheckForCrashLogs());
+
+        // Logs written in quick succession start overlapping automatic checks; each is stored once.
+        var apps = Enumerable.Range(1, 5).Select(i => $"Quick.App{i}").ToArray();
+        var quick = apps.Select(Drop).ToArray();
+        for (var i = 0; i < 100 && !quick.All(File.Exists); i++) await Task.Delay(100);
+        await Task.Delay(1000);
+        Assert.All(apps, a => Assert.Equal(1, DataContext.With(db => db.CrashLogs.Count(c => c.ApplicationName == a))));
 
         var mail = Directory.CreateTempSubdirectory().FullName;
         await using var host = StubServers.Start("http://127.0.0.1:0", RSA.Create(), mail);

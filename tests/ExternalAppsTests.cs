@@ -48,7 +48,7 @@ public class ExternalAppsTests
         Assert.All(pinned, a => Assert.True(a.IsPinned));
         Assert.Equal(16, pinned[1].Icon!.PixelSize.Width);
 
-        File.Delete(IconFile("Notes"));
+        File.Delete(IconFile(notes.Id));
         await service.SwitchAppsAsync(tool, notes);
         pinned = await service.GetPinnedExternalAppsAsync();
         Assert.Equal([notes.Id, tool.Id], pinned.Select(a => a.Id));
@@ -56,7 +56,7 @@ public class ExternalAppsTests
 
         await service.UnpinExternalAppAsync(tool);
         Assert.Equal([notes.Id], (await service.GetPinnedExternalAppsAsync()).Select(a => a.Id));
-        Assert.False(File.Exists(IconFile("Tool")));
+        Assert.False(File.Exists(IconFile("usrbintrue")));
         await service.UnpinExternalAppAsync(notes);
     }
 

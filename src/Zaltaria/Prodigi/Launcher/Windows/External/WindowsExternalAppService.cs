@@ -182,7 +182,7 @@ internal sealed class WindowsExternalAppService : IExternalAppService
             void ProcessShortcut(string shortcutFile)
             {
                 // The link is kept on the app for icon loading. RefreshAllExternalAppsAsync
-                // releases it later.
+                // releases it later; a link that is not kept is released here.
                 var link = (IComShortcut)shellLink.FindObject(shortcutFile);
                 var appName = GetFriendlyNameFromFile(shortcutFile, wscript);
                 if (IsValidExecutable(link, appName))
@@ -194,6 +194,10 @@ internal sealed class WindowsExternalAppService : IExternalAppService
                             Path = shortcutFile,
                             ShortcutLink = link
                         });
+                }
+                else
+                {
+                    Marshal.FinalReleaseComObject(link);
                 }
             }
         }
@@ -367,7 +371,7 @@ internal sealed class WindowsExternalAppService : IExternalAppService
                     }
                     catch (Exception ex)
                     {
-                        NLogger.Warn($"Failed to process packaged app {appListEntry.DisplayInfo.DisplayName}", ex);
+                        NLogger.Warn($"Failed to process packaged app {appListEntry.AppUserModelId}", ex);
                     }
                 }
             }
@@ -497,8 +501,8 @@ internal sealed class WindowsExternalAppService : IExternalAppService
     }
 
     /// <summary>
-    /// The folder is created on first use. Characters not allowed in file names are stripped from
-    /// the app name: "A:B?" gives "AB.png".
+    /// The folder is created on first use. The file is named after the app's id, which is unique
+    /// among pinned apps; characters not allowed in file names are stripped: "A:B?" gives "AB.png".
     /// </summary>
     string ToAppIconPath(IExternalApp app)
     {
@@ -508,7 +512,7 @@ internal sealed class WindowsExternalAppService : IExternalAppService
             Directory.CreateDirectory(appFolder);
         }
 
-        var safeName = string.Concat(app.Name.Split(Path.GetInvalidFileNameChars()));
+        var safeName = string.Concat(app.Id.Split(Path.GetInvalidFileNameChars()));
         var fileName = Path.Combine(appFolder, $"{safeName}.png");
         return fileName;
     }

@@ -60,8 +60,8 @@ public sealed class
                 .DeleteShortcut();
         appInitializationService.
             CreateShortcut();
-        // The constructor does not wait for the database work. It returns at once, and any
-        // exception stays inside the discarded task.
+        // The constructor does not wait for the database work. It returns at once, and an
+        // exception from it is logged.
         _ = Task.Run(() =>
         {
             bool migrationsPending =
@@ -75,7 +75,7 @@ public sealed class
                     .With(
                         context =>
                             context.Database
-                                .GetPendingMigrations() != null);
+                                .GetPendingMigrations().Any());
             // EF Core's Migrate applies outstanding migrations and creates the database if it does
             // not exist.
             if (pendingMigrations)
@@ -84,7 +84,8 @@ public sealed class
                         context =>
                             context.Database
                                 .Migrate());
-        });
+        }).ContinueWith(task => NLogger.Error("database migration failed", task.Exception,
+            source: nameof(WindowsLicenseAgreementViewModel)), TaskContinuationOptions.OnlyOnFaulted);
     }
 
     public override string
