@@ -5,26 +5,25 @@ using Avalonia.Media.Imaging;
 using Windows.ApplicationModel;
 using Avalonia.Platform;
 using Icon = System.Drawing.Icon;
-using ProcessIconDetails = IShortcutLink;
 
 internal static class AppIconLoader
 {
-    public static Bitmap? LoadIconFromWshShortcut(ProcessIconDetails details)
+    public static Bitmap? LoadIconFromWshShortcut(IWshShortcut shortcut)
     {
         try
         {
-            string? path = details.SecondaryText;
+            string? path = shortcut.IconLocation;
             int index = 0;
             Icon? icon = null;
 
             if (!string.IsNullOrEmpty(path))
             {
                 var components = path.Split(',');
-                // A leading comma means SecondaryText holds only ",index" and the path comes from
-                // TertiaryText; such text always splits into at least two parts.
+                // A leading comma means IconLocation holds only ",index" and the path comes from
+                // TargetPath; such text always splits into at least two parts.
                 if (path.StartsWith(','))
                 {
-                    path = details.TertiaryText;
+                    path = shortcut.TargetPath;
                     int.TryParse(components[1], out index);
                 }
                 else
@@ -37,13 +36,13 @@ internal static class AppIconLoader
                     }
                 }
 
-                // Falls back to the icon associated with TertiaryText when the indexed one cannot
+                // Falls back to the icon associated with TargetPath when the indexed one cannot
                 // be extracted.
-                icon = IconExtractor.IconFromFile(path, index, true) ?? Icon.ExtractAssociatedIcon(details.TertiaryText!);
+                icon = IconExtractor.IconFromFile(path, index, true) ?? Icon.ExtractAssociatedIcon(shortcut.TargetPath!);
             }
             else
             {
-                icon = Icon.ExtractAssociatedIcon(details.TertiaryText!);
+                icon = Icon.ExtractAssociatedIcon(shortcut.TargetPath!);
             }
 
             icon ??= IconExtractor.GetSystemIcon(IconExtractor.LargeIconSize);

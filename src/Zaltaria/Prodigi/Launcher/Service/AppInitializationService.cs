@@ -28,14 +28,14 @@ public sealed class AppInitializationService(ILocalApplicationSettings localAppl
     /// </summary>
     public void CreateShortcut()
     {
-        ILegacyLookup? shell = null;
-        IShortcutLink? link = null;
+        IWshShell3? shell = null;
+        IWshShortcut? link = null;
         try
         {
-            shell = (ILegacyLookup)Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell", true)!)!;
-            link = (IShortcutLink)shell.FindObject(ShortcutPath);
-            link.TertiaryText = Environment.ProcessPath!;
-            link.Refresh();
+            shell = (IWshShell3)Activator.CreateInstance(Type.GetTypeFromProgID("WScript.Shell", true)!)!;
+            link = (IWshShortcut)shell.CreateShortcut(ShortcutPath);
+            link.TargetPath = Environment.ProcessPath!;
+            link.Save();
         }
         catch (Exception ex)
         {

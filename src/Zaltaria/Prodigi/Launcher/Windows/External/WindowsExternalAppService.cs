@@ -20,8 +20,6 @@ using Zaltaria.Prodigi.ProdigiCommon.Utils;
 using Windows.ApplicationModel;
 using Windows.Management.Deployment;
 using IExternalApp = Zaltaria.Prodigi.Launcher.Models.IExternalApp;
-using IComShortcut = IShortcutLink;
-using IShellDispatcher = ILegacyLookup;
 
 namespace Zaltaria.Prodigi.Launcher.Windows.External;
 
@@ -140,11 +138,11 @@ internal sealed class WindowsExternalAppService : IExternalAppService
 
     static WindowsExternalApp[] FindInstalledExternalApps()
     {
-        IShellDispatcher? shellLink = null;
+        IWshShell3? wshShell = null;
         dynamic? wscript = null;
         try
         {
-            shellLink = (IShellDispatcher)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00000000-0000-0000-0000-000000000000"))!)!;
+            wshShell = (IWshShell3)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00000000-0000-0000-0000-000000000000"))!)!;
 
             var shellType = Type.GetTypeFromProgID("WScript.Shell");
             if (shellType != null)
@@ -163,7 +161,7 @@ internal sealed class WindowsExternalAppService : IExternalAppService
                     var allShortcuts = GetAllShortcuts(targetFolder);
 
                     // Uses half the cores, but at least one: 8 cores give 4 threads and 1 core
-                    // gives 1. All threads share the same shellLink and wscript objects.
+                    // gives 1. All threads share the same wshShell and wscript objects.
                     Parallel.ForEach(allShortcuts, new ParallelOptions { MaxDegreeOfParallelism = Math.Max(1, Environment.ProcessorCount / 2) }, ProcessShortcut);
                 }
             }
@@ -183,7 +181,7 @@ internal sealed class WindowsExternalAppService : IExternalAppService
             {
                 // The link is kept on the app for icon loading. RefreshAllExternalAppsAsync
                 // releases it later; a link that is not kept is released here.
-                var link = (IComShortcut)shellLink.FindObject(shortcutFile);
+                var link = (IWshShortcut)wshShell.CreateShortcut(shortcutFile);
                 var appName = GetFriendlyNameFromFile(shortcutFile, wscript);
                 if (IsValidExecutable(link, appName))
                 {
@@ -203,9 +201,9 @@ internal sealed class WindowsExternalAppService : IExternalAppService
         }
         finally
         {
-            if (shellLink != null)
+            if (wshShell != null)
             {
-                Marshal.FinalReleaseComObject(shellLink);
+                Marshal.FinalReleaseComObject(wshShell);
             }
 
             if (wscript != null)
@@ -258,16 +256,16 @@ internal sealed class WindowsExternalAppService : IExternalAppService
     }
 
     /// <summary>
-    /// Keeps only shortcuts whose TertiaryText ends in ".exe" and exists on disk. Drops any whose
-    /// name or TertiaryText contains "unin", ignoring case.
+    /// Keeps only shortcuts whose TargetPath ends in ".exe" and exists on disk. Drops any whose
+    /// name or TargetPath contains "unin", ignoring case.
     /// </summary>
-    static bool IsValidExecutable(IComShortcut link, string appName)
+    static bool IsValidExecutable(IWshShortcut link, string appName)
     {
-        return !string.IsNullOrEmpty(link.TertiaryText) &&
-               link.TertiaryText.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) &&
-               File.Exists(link.TertiaryText) &&
+        return !string.IsNullOrEmpty(link.TargetPath) &&
+               link.TargetPath.EndsWith(".exe", StringComparison.OrdinalIgnoreCase) &&
+               File.Exists(link.TargetPath) &&
                !appName.Contains("unin", StringComparison.CurrentCultureIgnoreCase) &&
-               !link.TertiaryText.Contains("unin", StringComparison.CurrentCultureIgnoreCase);
+               !link.TargetPath.Contains("unin", StringComparison.CurrentCultureIgnoreCase);
     }
 
     static string GetFriendlyNameFromFile(string filePath, dynamic shell)
@@ -279,8 +277,8 @@ internal sealed class WindowsExternalAppService : IExternalAppService
             return Path.GetFileNameWithoutExtension(filePath);
         }
 
-        IComCollection? folder = null;
-        IComTextHolder? folderItem = null;
+        Folder? folder = null;
+        FolderItem? folderItem = null;
         try
         {
             try
@@ -288,11 +286,11 @@ internal sealed class WindowsExternalAppService : IExternalAppService
                 var directory = Path.GetDirectoryName(filePath);
                 var fileName = Path.GetFileName(filePath);
                 folder = shell.NameSpace(directory);
-                folderItem = folder.OpenItem(fileName);
+                folderItem = folder.ParseName(fileName);
                 if (folderItem != null)
                 {
                     // The name is read here, before the finally block releases folderItem.
-                    return folderItem.Text;
+                    return folderItem.Name;
                 }
             }
             catch

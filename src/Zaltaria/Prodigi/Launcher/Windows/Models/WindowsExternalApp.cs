@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using Avalonia.Media.Imaging;
 using Zaltaria.Prodigi.Launcher.Exceptions;
 using Zaltaria.Prodigi.Launcher.Models;
-using IShellDispatcher = ILegacyLookup;
-using IShellLinkW = IShortcutLink;
 
 namespace Zaltaria.Prodigi.Launcher.Windows.Models;
 
@@ -29,7 +27,7 @@ internal sealed class WindowsExternalApp : IExternalApp, IDisposable
 
     public bool IsPinned { get; set; }
 
-    public IShellLinkW? ShortcutLink { get; set; }
+    public IWshShortcut? ShortcutLink { get; set; }
 
     /// <summary>
     /// An empty path is silently ignored; a path to a missing file throws instead.
@@ -55,7 +53,7 @@ internal sealed class WindowsExternalApp : IExternalApp, IDisposable
     }
 
     /// <summary>
-    /// True only when both the shortcut file and the file named by its TertiaryText exist.
+    /// True only when both the shortcut file and the file named by its TargetPath exist.
     /// </summary>
     public bool IsInstalled()
     {
@@ -64,15 +62,15 @@ internal sealed class WindowsExternalApp : IExternalApp, IDisposable
             return false;
         }
 
-        IShellDispatcher? shell = null;
-        IShellLinkW? sLnk  = null;
+        IWshShell3? shell = null;
+        IWshShortcut? link = null;
 
         try
         {
-            shell = (IShellDispatcher)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00000000-0000-0000-0000-000000000000"))!)!;
-            sLnk  = (IShellLinkW)shell.FindObject(Path);
+            shell = (IWshShell3)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00000000-0000-0000-0000-000000000000"))!)!;
+            link = (IWshShortcut)shell.CreateShortcut(Path);
 
-            return File.Exists(sLnk.TertiaryText);
+            return File.Exists(link.TargetPath);
         }
         finally
         {
@@ -81,9 +79,9 @@ internal sealed class WindowsExternalApp : IExternalApp, IDisposable
                 _ = Marshal.FinalReleaseComObject(shell);
             }
 
-            if (sLnk is not null)
+            if (link is not null)
             {
-                _ = Marshal.FinalReleaseComObject(sLnk);
+                _ = Marshal.FinalReleaseComObject(link);
             }
         }
     }

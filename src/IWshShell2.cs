@@ -1,11 +1,11 @@
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// Base interface of ILegacyLookup. It declares no member, so ILegacyLookup's vtable layout is its
+/// Base interface of IWshShell3. It declares no member, so IWshShell3's vtable layout is its
 /// own.
 /// </summary>
 [ComImport]
 [Guid("24BE5A30-EDFE-11D2-B933-00104B365C9F")]
-public interface ILegacyLookupBase
+public interface IWshShell2
 {
 }

@@ -3,16 +3,16 @@ using System.Runtime.InteropServices;
 
 [ComImport]
 [Guid("FAC32C80-CBE4-11CE-8350-444553540000")]
-[DefaultMember("Text")]
-public interface IComTextHolder
+[DefaultMember("Name")]
+public interface FolderItem
 {
     // Unused slots keep the COM vtable layout.
     void ReservedSlot1();
     void ReservedSlot2();
 
     /// <summary>
-    /// DispId 0 makes Text the default value, matching DefaultMember.
+    /// DispId 0 makes Name the default value, matching DefaultMember.
     /// </summary>
     [DispId(0)]
-    string Text { get; set; }
+    string Name { get; set; }
 }

@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 [ComImport]
 [DefaultMember("FullName")]
 [Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
-public interface IShortcutLink
+public interface IWshShortcut
 {
     /// <summary>
     /// DispId 0 makes FullName the default value, matching DefaultMember.
@@ -21,18 +21,18 @@ public interface IShortcutLink
     void ReservedSlot2();
 
     [DispId(1001)]
-    string PrimaryText { get; set; }
+    string Description { get; set; }
 
     void ReservedSlot3();
     void ReservedSlot4();
 
     [DispId(1003)]
-    string SecondaryText { get; set; }
+    string IconLocation { get; set; }
 
     void ReservedSlot5();
 
     [DispId(1005)]
-    string TertiaryText { get; set; }
+    string TargetPath { get; set; }
 
     void ReservedSlot6();
     void ReservedSlot7();
@@ -41,5 +41,5 @@ public interface IShortcutLink
     void ReservedSlot10();
 
     [DispId(2001)]
-    void Refresh();
+    void Save();
 }

@@ -3,11 +3,11 @@ using System.Runtime.InteropServices;
 
 [ComImport]
 [Guid("BBCBDE60-C3FF-11CE-8350-444553540000")]
-[DefaultMember("DisplayName")]
-public interface IComCollection
+[DefaultMember("Title")]
+public interface Folder
 {
     [DispId(0)]
-    string DisplayName { get; }
+    string Title { get; }
 
     // Unused slots keep the COM vtable layout.
     void ReservedSlot1();
@@ -17,5 +17,5 @@ public interface IComCollection
 
     [DispId(1610743813)]
     [return: MarshalAs(UnmanagedType.Interface)]
-    IComTextHolder OpenItem([In] [MarshalAs(UnmanagedType.BStr)] string itemName);
+    FolderItem ParseName([In] [MarshalAs(UnmanagedType.BStr)] string itemName);
 }

@@ -2,7 +2,7 @@ using System.Runtime.InteropServices;
 
 [ComImport]
 [Guid("41904400-BE18-11D3-A28B-00104BD35090")]
-public interface ILegacyLookup : ILegacyLookupBase
+public interface IWshShell3 : IWshShell2
 {
     // Unused slots keep the COM vtable layout.
     void ReservedSlot1();
@@ -12,5 +12,5 @@ public interface ILegacyLookup : ILegacyLookupBase
 
     [DispId(1002)]
     [return: MarshalAs(UnmanagedType.IDispatch)]
-    object FindObject([In] [MarshalAs(UnmanagedType.BStr)] string name);
+    object CreateShortcut([In] [MarshalAs(UnmanagedType.BStr)] string name);
 }
