@@ -117,7 +117,7 @@ internal static class AppIconLoader
 
     public static Bitmap? GetIconBitmap(this Icon icon)
     {
-        using var stream = new System.IO.MemoryStream();
+        using var stream = new MemoryStream();
         using (var bitmap = icon.ToBitmap())
             bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
         // Rewind so the Avalonia bitmap decodes the PNG from its start.

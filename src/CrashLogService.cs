@@ -20,13 +20,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading.Tasks;
-using ProdigiNLogger = Zaltaria.Prodigi.ProdigiCommon.Utils.NLogger;
 
-public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launcher.Service.Interfaces.ILogsService
+public sealed class CrashLogService : ExportServiceBase, ILogsService
 {
 	private const string ReportFolderName = "Report";
 
-	private readonly Zaltaria.Prodigi.Launcher.Service.Repositories.ICrashLogsRepository _crashLogsRepository;
+	private readonly ICrashLogsRepository _crashLogsRepository;
 	private readonly IEventAggregator _eventAggregator;
 	private readonly ILocalApplicationData _localApplicationData;
 	private readonly IOperatingSystemInformationController _operatingSystemInformationController;
@@ -35,15 +34,15 @@ public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launch
 	private readonly ISettingsExportService _settingsExportService;
 	private readonly SemaphoreSlim _checkLock = new(1, 1);
 
-	public CrashLogService(Zaltaria.Prodigi.Launcher.Service.Repositories.ICrashLogsRepository crashLogsRepository, IEventAggregator eventAggregator, ILocalApplicationData localApplicationData,
-		IOperatingSystemInformationController osInfoController, IEmailService eMailService, IConfiguration graphConfig, ISettingsExportService settingsExportService)
+	public CrashLogService(ICrashLogsRepository crashLogsRepository, IEventAggregator eventAggregator, ILocalApplicationData localApplicationData,
+		IOperatingSystemInformationController osInfoController, IEmailService eMailService, IConfiguration configuration, ISettingsExportService settingsExportService)
 	{
 		_crashLogsRepository = crashLogsRepository;
 		_eventAggregator = eventAggregator;
 		_localApplicationData = localApplicationData;
 		_operatingSystemInformationController = osInfoController;
 		_emailService = eMailService;
-		_configuration = graphConfig;
+		_configuration = configuration;
 		_settingsExportService = settingsExportService;
 		// Each written entry triggers an automatic scan with includeAllLogs set to true, so logs
 		// from the prompt application are skipped. The async lambda is fire-and-forget, so
@@ -69,36 +68,33 @@ public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launch
 	public async Task<bool> SendLogsEmailAsync(bool includeAllLogs = false)
 	{
 		// create the report
-		string folderName = includeAllLogs ? ProdigiNLogger.CONSISTENT_USER_REPORT_FOLDER_NAME : ProdigiNLogger.MANUAL_USER_REPORT_FOLDER_NAME;
+		string folderName = includeAllLogs ? NLogger.CONSISTENT_USER_REPORT_FOLDER_NAME : NLogger.MANUAL_USER_REPORT_FOLDER_NAME;
 		// This is the archive that ExportLogsAsync writes, and it is attached below.
 		string logReportFilePath = Path.Combine(_localApplicationData.GetFolderPath(FolderType.Logs), folderName);
 		await ExportLogsAsync(includeAllLogs);
 		// create the message
-		var emailDisplayName = includeAllLogs ? ResourcesStrings.AutomaticFeedbackEmailSubject : ResourcesStrings.FeedbackEmailSubject;
-		var emailMessage = new Microsoft.Graph.Models.ItemBody();
-		emailMessage.ContentType = Microsoft.Graph.Models.BodyType.Text;
-		emailMessage.Content = await _settingsExportService.AboutSettingsInfoAsync();
+		var subject = includeAllLogs ? ResourcesStrings.AutomaticFeedbackEmailSubject : ResourcesStrings.FeedbackEmailSubject;
+		var message = new ItemBody();
+		message.ContentType = BodyType.Text;
+		message.Content = await _settingsExportService.AboutSettingsInfoAsync();
 
-		IEmailService emailService = _emailService;
-		var displayName = emailDisplayName;
-		var message = emailMessage;
-		List<Microsoft.Graph.Models.Recipient> recipients = new List<Recipient>(1);
-		recipients.Add(new Microsoft.Graph.Models.Recipient
+		List<Recipient> recipients = new List<Recipient>(1);
+		recipients.Add(new Recipient
 		{
 			EmailAddress = new EmailAddress
 			{
 				Address = _configuration["RecipientAddress"]
 			}
 		});
-		List<Microsoft.Graph.Models.Attachment> emailFields = new List<Attachment>(1);
-		((List<Attachment>)emailFields).Add(new FileAttachment
+		List<Attachment> attachments = new List<Attachment>(1);
+		attachments.Add(new FileAttachment
 		{
 			OdataType = "#microsoft.graph.fileAttachment",
 			Name = folderName,
 			ContentType = "text/plain",
 			ContentBytes = File.ReadAllBytes(logReportFilePath)
 		});
-		var success = await emailService.SendEmailAsync(displayName, message, recipients, emailFields);
+		var success = await _emailService.SendEmailAsync(subject, message, recipients, attachments);
 
 		// delete the zip (or whatever poco) that's been created during the export.
 		await _localApplicationData.DeleteItemAsync(folderName, FolderType.Logs);
@@ -126,14 +122,14 @@ public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launch
 					count++;
 				}
 			}
-			bool yes = count > 0;
-			if (yes)
+			bool found = count > 0;
+			if (found)
 			{
 				NLogger.Info($"found {count} new crashlogs", nameof(CrashLogService));
 				// The flag tells listeners whether the scan was automatic or manual.
 				this._eventAggregator.GetEvent<CrashLogsDialogEvent>().Publish(includeAllLogs);
 			}
-			return yes;
+			return found;
 		}
 		finally
 		{
@@ -148,15 +144,14 @@ public sealed class CrashLogService : ExportServiceBase, Zaltaria.Prodigi.Launch
 	/// </summary>
 	private static bool FilterLog(bool includeAllLogs, CrashLog log)
 	{
-		bool b = log.ApplicationName.StartsWith(ProdigiConstants.PROMPT_APPLICATION_NAME, StringComparison.InvariantCultureIgnoreCase) && includeAllLogs;
-		return b;
+		return log.ApplicationName.StartsWith(ProdigiConstants.PROMPT_APPLICATION_NAME, StringComparison.InvariantCultureIgnoreCase) && includeAllLogs;
 	}
 
 	private async Task ExportLogsAsync(bool includeAllLogs)
 	{
 		// This must pick the same name as SendLogsEmailAsync, which reads the archive from that
 		// path.
-		var folderName = includeAllLogs ? ProdigiNLogger.CONSISTENT_USER_REPORT_FOLDER_NAME : ProdigiNLogger.MANUAL_USER_REPORT_FOLDER_NAME;
+		var folderName = includeAllLogs ? NLogger.CONSISTENT_USER_REPORT_FOLDER_NAME : NLogger.MANUAL_USER_REPORT_FOLDER_NAME;
 		var logFolderPath = _localApplicationData.GetFolderPath(FolderType.Logs);
 
 		// Create report folder

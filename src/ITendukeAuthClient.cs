@@ -1,3 +1,10 @@
+using System.Security.Cryptography;
+using Zaltaria.Prodigi.Launcher.Models.LMS;
+using Zaltaria.Prodigi.ProdigiCommon.DataContracts.Tenduke.Auth;
+using Zaltaria.Prodigi.ProdigiCommon.Models.Auth;
+using Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums;
+using Zaltaria.Prodigi.ProdigiCommon.Models.Web.Auth;
+
 /// <summary>
 /// Contract for the sign-in client; Connect and Activate both need an RSA key and a network
 /// quality, and Activate also takes ActivationInfo.
@@ -6,13 +13,13 @@ public interface ITendukeAuthClient
 {
     string GetSessionToken();
 
-    Zaltaria.Prodigi.ProdigiCommon.DataContracts.Tenduke.Auth.AuthTokenDto AuthToken { get; }
+    AuthTokenDto AuthToken { get; }
 
-    void Connect(System.Security.Cryptography.RSA rsa, Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums.NetworkQuality networkQuality);
+    void Connect(RSA rsa, NetworkQuality networkQuality);
 
-    void Activate(System.Security.Cryptography.RSA rsa, Zaltaria.Prodigi.Launcher.Models.LMS.ActivationInfo activationInfo, Zaltaria.Prodigi.ProdigiCommon.Models.Networking.Enums.NetworkQuality networkQuality);
+    void Activate(RSA rsa, ActivationInfo activationInfo, NetworkQuality networkQuality);
 
-    void Configure(Zaltaria.Prodigi.ProdigiCommon.Models.Auth.TendukeConfiguration configuration);
+    void Configure(TendukeConfiguration configuration);
 
-    Zaltaria.Prodigi.ProdigiCommon.Models.Web.Auth.AuthorizationState GetAuthorizationState();
+    AuthorizationState GetAuthorizationState();
 }

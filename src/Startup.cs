@@ -30,8 +30,6 @@ using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.ReactiveUI;
 using Applications = Zaltaria.Prodigi.ProdigiCommon.Constants.ProdigiConstants.Applications;
-using EventRefreshFilesCarousel =
-    Zaltaria.Prodigi.ProdigiCommon.Events.CrossApplications.RefreshFilesCarouselEvent;
 
 
 /// <summary>
@@ -76,7 +74,7 @@ public static class ViewFactory
     /// <summary>
     /// Same lookup without a service provider.
     /// </summary>
-    public static object CreateInstance(string prism) => CreateInstance(serviceProvider: null, prism);
+    public static object CreateInstance(string viewName) => CreateInstance(serviceProvider: null, viewName);
 }
 
 /// <summary>
@@ -238,7 +236,7 @@ public sealed class LauncherGrpcStarterService
         PropagateEventToGrpc<ApplicationIsLaunchedEvent>();
         PropagateEventToGrpc<ForceReconnectionEvent>();
         PropagateEventToGrpc<IsLauncherAuthorizedEvent>();
-        PropagateEventToGrpc<EventRefreshFilesCarousel>();
+        PropagateEventToGrpc<RefreshFilesCarouselEvent>();
         PropagateEventToGrpc<TtsEngineErrorEvent>();
         PropagateEventToGrpc<FeatureLockStateChangedEvent>();
         PropagateEventToGrpc<ApplicationVisibilityChangedEvent>();

@@ -185,7 +185,7 @@ internal sealed class TendukeAuthorizer : ITendukeAuthClient
         private void ClientOnShown(object? sender, EventArgs e)
         {
             // Uses the stored window rather than sender, and skips it if the field is null.
-            _webViewBrowser.IfNotNull<WebView2WinFormBrowserWindow>(bw => bw.TopMost = false);
+            _webViewBrowser.IfNotNull(bw => bw.TopMost = false);
         }
         #endregion
 }

@@ -86,11 +86,9 @@ public sealed class SettingsExportService : ExportServiceBase, ISettingsExportSe
 
             await File.WriteAllTextAsync(filePath, licensePackage.ToString());
 
-            string[] scopes = SettingScope.ALL_SCOPES;
-
             // Each settings scope is written into the same folder, so all of them end up in the
             // archive.
-            foreach (var scope in scopes)
+            foreach (var scope in SettingScope.ALL_SCOPES)
             {
                 SaveSettingsToFile(scope, folder);
             }

@@ -38,7 +38,7 @@ public sealed class App : BasePrismApplication
     private MainWindow? mainWindow;
 
     // Once you have a configuration you can also keep a strong reference to it so we don't requery the JSON file later on
-    private static Microsoft.Extensions.Configuration.IConfiguration? configuration;
+    private static IConfiguration? configuration;
 
     public App()
     {
@@ -48,12 +48,12 @@ public sealed class App : BasePrismApplication
         IsTrial          = true;
     }
 
-    public static Microsoft.Extensions.Configuration.IConfiguration? GetConfiguration()
+    public static IConfiguration? GetConfiguration()
     {
         return configuration;
     }
 
-    private static void SetConfiguration(Microsoft.Extensions.Configuration.IConfiguration? value)
+    private static void SetConfiguration(IConfiguration? value)
     {
         configuration = value;
     }
@@ -62,13 +62,11 @@ public sealed class App : BasePrismApplication
     /// appsettings.json is not marked optional, so a missing file throws when the configuration is
     /// built.
     /// </summary>
-    public static Microsoft.Extensions.Configuration.IConfiguration? BuildConfiguration()
+    public static IConfiguration? BuildConfiguration()
     {
-        Microsoft.Extensions.Configuration.IConfiguration config = new Microsoft.Extensions.Configuration.ConfigurationBuilder()
-                                                                  .AddJsonFile("appsettings.json")
-                                                                  .Build();
-
-        return config;
+        return new ConfigurationBuilder()
+                   .AddJsonFile("appsettings.json")
+                   .Build();
     }
 
     public override void Initialize()
@@ -103,7 +101,7 @@ public sealed class App : BasePrismApplication
 
         // The factory runs on every resolve and returns the field's current value, so every
         // consumer gets the instance stored by Initialize.
-        containerRegistry.Register<Microsoft.Extensions.Configuration.IConfiguration>(() => GetConfiguration()!);
+        containerRegistry.Register<IConfiguration>(() => GetConfiguration()!);
         base.RegisterTypes(containerRegistry);
     }
 
@@ -213,16 +211,16 @@ public sealed class App : BasePrismApplication
 
     private static void MigrateDatabaseAfterUwpIfNeeded()
     {
-        string databaseOldPaths    = ProdigiConstants.DATABASE_PATH + "-shm";
-        string databaseOldPaths2   = ProdigiConstants.DATABASE_PATH + "-wal";
+        string databaseShmPath = ProdigiConstants.DATABASE_PATH + "-shm";
+        string databaseWalPath = ProdigiConstants.DATABASE_PATH + "-wal";
 
         // migration from uwp to new version
-        var    ApplicationStorageHasFile       = Directory.EnumerateFileSystemEntries(ApplicationData.Current.LocalFolder.Path).Any();
-        if (!ApplicationStorageHasFile && File.Exists(ProdigiConstants.DATABASE_PATH))
+        var applicationStorageHasFile = Directory.EnumerateFileSystemEntries(ApplicationData.Current.LocalFolder.Path).Any();
+        if (!applicationStorageHasFile && File.Exists(ProdigiConstants.DATABASE_PATH))
         {
             File.Delete(ProdigiConstants.DATABASE_PATH);
-            IOHelper.DeleteFileIfExists(databaseOldPaths);
-            IOHelper.DeleteFileIfExists(databaseOldPaths2);
+            IOHelper.DeleteFileIfExists(databaseShmPath);
+            IOHelper.DeleteFileIfExists(databaseWalPath);
         }
     }
 
@@ -232,22 +230,22 @@ public sealed class App : BasePrismApplication
         string newWal   = ProdigiConstants.DATABASE_PATH + "-wal";
         // SQLite sidecars use the database path plus a suffix, e.g. "prodigi.db" pairs with
         // "prodigi.db-wal".
-        string oldFiles = Path.Combine(ApplicationData.Current.LocalFolder.Path, "prodigi.db");
+        string oldDatabasePath = Path.Combine(ApplicationData.Current.LocalFolder.Path, "prodigi.db");
 
-        if (File.Exists(oldFiles))
+        if (File.Exists(oldDatabasePath))
         {
             // overwrite replaces any database already at the target; the sidecars are renamed to
             // match the new name.
-            File.Move(oldFiles, ProdigiConstants.DATABASE_PATH, overwrite: true);
+            File.Move(oldDatabasePath, ProdigiConstants.DATABASE_PATH, overwrite: true);
 
-            string oldSHM = oldFiles + "-shm";
+            string oldSHM = oldDatabasePath + "-shm";
 
             if (File.Exists(oldSHM))
             {
                 File.Move(oldSHM, newSHM, overwrite: true);
             }
 
-            string oldWal = oldFiles + "-wal";
+            string oldWal = oldDatabasePath + "-wal";
 
             if (File.Exists(oldWal))
             {

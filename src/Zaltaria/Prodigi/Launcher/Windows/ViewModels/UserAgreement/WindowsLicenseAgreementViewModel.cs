@@ -64,7 +64,7 @@ public sealed class
         // exception from it is logged.
         _ = Task.Run(() =>
         {
-            bool migrationsPending =
+            bool databaseExists =
                 DataContext
                     .With(
                         context =>
