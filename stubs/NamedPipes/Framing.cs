@@ -28,9 +28,9 @@ internal static class Frames
     }
 
     // Status payload: [int32 code][detail].
-    public static byte[] EncodeStatus(Status s) => [.. BitConverter.GetBytes((int)s.StatusCode), .. Encoding.UTF8.GetBytes(s.Detail ?? "")];
+    public static byte[] EncodeStatus(Status status) => [.. BitConverter.GetBytes((int)status.StatusCode), .. Encoding.UTF8.GetBytes(status.Detail ?? "")];
 
-    public static Status DecodeStatus(byte[] p) => new((StatusCode)BitConverter.ToInt32(p), Encoding.UTF8.GetString(p, 4, p.Length - 4));
+    public static Status DecodeStatus(byte[] payload) => new((StatusCode)BitConverter.ToInt32(payload), Encoding.UTF8.GetString(payload, 4, payload.Length - 4));
 }
 
 // Marshallers run through their contextual form: generated protobuf marshallers only implement that one.

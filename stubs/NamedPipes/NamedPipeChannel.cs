@@ -49,17 +49,17 @@ public sealed class NamedPipeChannel(string serverName, string pipeName) : CallI
 
         async Task StartAsync(byte[] request)
         {
-            var what = $"Cannot connect to pipe '{pipeName}': ";
+            var errorPrefix = $"Cannot connect to pipe '{pipeName}': ";
             try
             {
                 await _pipe.ConnectAsync(1000, token).ConfigureAwait(false);
-                what = "";
+                errorPrefix = "";
                 await _pipe.WriteFrameAsync(Frames.Request, Encoding.UTF8.GetBytes(method.FullName)).ConfigureAwait(false);
                 await _pipe.WriteFrameAsync(Frames.Message, request).ConfigureAwait(false);
             }
             catch (Exception e)
             {
-                throw Fail(e, what);
+                throw Fail(e, errorPrefix);
             }
         }
 
@@ -99,10 +99,10 @@ public sealed class NamedPipeChannel(string serverName, string pipeName) : CallI
             return false;
         }
 
-        RpcException Fail(Exception e, string what = "") =>
+        RpcException Fail(Exception e, string errorPrefix = "") =>
             Fail(e is OperationCanceledException || _disposed
                 ? new Status(StatusCode.Cancelled, "Call cancelled.")
-                : new Status(StatusCode.Unavailable, what + e.Message));
+                : new Status(StatusCode.Unavailable, errorPrefix + e.Message));
 
         RpcException Fail(Status status)
         {

@@ -54,12 +54,12 @@ public sealed class NamedPipeServer(string pipeName) : IDisposable
         cts.Token.Register(pipe.Dispose);
         try
         {
-            if (await pipe.ReadFrameAsync(cts.Token) is not { Type: Frames.Request } name
+            if (await pipe.ReadFrameAsync(cts.Token) is not { Type: Frames.Request } requestFrame
                 || await pipe.ReadFrameAsync(cts.Token) is not { } request)
                 return;
             // The client sends nothing more; end of stream means it went away (cancelled the call).
             _ = pipe.ReadFrameAsync(cts.Token).ContinueWith(_ => cts.Cancel());
-            var method = Encoding.UTF8.GetString(name.Payload);
+            var method = Encoding.UTF8.GetString(requestFrame.Payload);
             var context = new PipeServerCallContext(method, pipeName, cts.Token);
             Status status;
             try
@@ -96,7 +96,7 @@ public sealed class NamedPipeServer(string pipeName) : IDisposable
 
         public override void AddMethod<TRequest, TResponse>(Method<TRequest, TResponse> method, ServerStreamingServerMethod<TRequest, TResponse>? handler) =>
             Handlers[method.FullName] = (req, pipe, ctx) =>
-                handler!(method.RequestMarshaller.Deserialize(req), new StreamWriter<TResponse>(pipe, method.ResponseMarshaller, ctx), ctx);
+                handler!(method.RequestMarshaller.Deserialize(req), new PipeStreamWriter<TResponse>(pipe, method.ResponseMarshaller, ctx), ctx);
 
         public override void AddMethod<TRequest, TResponse>(Method<TRequest, TResponse> method, ClientStreamingServerMethod<TRequest, TResponse>? handler) =>
             throw new NotSupportedException();
@@ -105,7 +105,7 @@ public sealed class NamedPipeServer(string pipeName) : IDisposable
             throw new NotSupportedException();
     }
 
-    sealed class StreamWriter<T>(Stream pipe, Marshaller<T> marshaller, ServerCallContext context) : IServerStreamWriter<T>
+    sealed class PipeStreamWriter<T>(Stream pipe, Marshaller<T> marshaller, ServerCallContext context) : IServerStreamWriter<T>
     {
         public WriteOptions? WriteOptions { get; set; }
         public Task WriteAsync(T message) => pipe.WriteFrameAsync(Frames.Message, marshaller.Serialize(message), context.CancellationToken);

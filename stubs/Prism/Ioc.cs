@@ -16,7 +16,7 @@ public interface IContainerRegistry
     IContainerRegistry Register(Type from, Type to);
     IContainerRegistry RegisterSingleton(Type from, Type to);
     IContainerRegistry RegisterFactory(Type type, Func<object> factory);
-    IContainerRegistry Register(Type type, Type to, string name);
+    IContainerRegistry Register(Type from, Type to, string name);
 }
 
 public interface IContainerExtension : IContainerProvider, IContainerRegistry
@@ -42,7 +42,7 @@ public class Container : IContainerExtension
     public IContainerRegistry Register(Type from, Type to) => Add(from, "", () => Construct(to), false, to);
     public IContainerRegistry RegisterSingleton(Type from, Type to) => Add(from, "", () => Construct(to), true, to);
     public IContainerRegistry RegisterFactory(Type type, Func<object> factory) => Add(type, "", factory, false, null);
-    public IContainerRegistry Register(Type type, Type to, string name) => Add(type, name, () => Construct(to), false, to);
+    public IContainerRegistry Register(Type from, Type to, string name) => Add(from, name, () => Construct(to), false, to);
     public bool IsRegistered(Type type) => _registrations.ContainsKey((type, ""));
 
     internal Type? GetRegisteredType(Type type, string name) => _registrations.TryGetValue((type, name), out var r) ? r.Type : null;

@@ -17,38 +17,38 @@ public sealed class PackageId
 
 public sealed class PackageStatus
 {
-    private readonly StatusDescription _s;
-    internal PackageStatus(StatusDescription s) => _s = s;
-    public bool IsPartiallyStaged => _s.IsPartiallyStaged;
-    public bool VerifyIsOK() => !_s.NotAvailable && !_s.Tampered && !_s.Disabled;
+    private readonly StatusDescription _description;
+    internal PackageStatus(StatusDescription description) => _description = description;
+    public bool IsPartiallyStaged => _description.IsPartiallyStaged;
+    public bool VerifyIsOK() => !_description.NotAvailable && !_description.Tampered && !_description.Disabled;
 }
 
 public sealed class Package
 {
-    private readonly PackageDescription _d;
+    private readonly PackageDescription _description;
     private readonly IReadOnlyList<AppListEntry> _entries;
 
     // Missing names come from the folder name: "Name_Version_..." gives Name, which is also the family.
-    internal Package(string dir, PackageDescription d)
+    internal Package(string dir, PackageDescription description)
     {
-        string fullName = string.IsNullOrEmpty(d.FullName) ? Path.GetFileName(dir) : d.FullName;
-        string name = string.IsNullOrEmpty(d.Name) ? fullName.Split('_')[0] : d.Name;
-        string family = string.IsNullOrEmpty(d.FamilyName) ? name : d.FamilyName;
-        _d = d;
+        string fullName = string.IsNullOrEmpty(description.FullName) ? Path.GetFileName(dir) : description.FullName;
+        string name = string.IsNullOrEmpty(description.Name) ? fullName.Split('_')[0] : description.Name;
+        string family = string.IsNullOrEmpty(description.FamilyName) ? name : description.FamilyName;
+        _description = description;
         Id = new PackageId(fullName, family, name);
         InstalledLocation = new StorageFolder(dir);
-        Status = new PackageStatus(d.Status ?? new());
-        _entries = (d.Apps ?? []).Select(a => new AppListEntry($"{family}!{a.Id}", new AppDisplayInfo(a.DisplayName ?? name,
+        Status = new PackageStatus(description.Status ?? new());
+        _entries = (description.Apps ?? []).Select(a => new AppListEntry($"{family}!{a.Id}", new AppDisplayInfo(a.DisplayName ?? name,
             a.Description ?? "", string.IsNullOrEmpty(a.Logo) ? null : StorageFolder.Resolve(dir, a.Logo)))).ToList();
     }
 
     public PackageId Id { get; }
     public StorageFolder InstalledLocation { get; }
-    public bool IsFramework => _d.IsFramework;
-    public bool IsResourcePackage => _d.IsResourcePackage;
-    public bool IsOptional => _d.IsOptional;
-    public bool IsStub => _d.IsStub;
-    public PackageSignatureKind SignatureKind => _d.SignatureKind;
+    public bool IsFramework => _description.IsFramework;
+    public bool IsResourcePackage => _description.IsResourcePackage;
+    public bool IsOptional => _description.IsOptional;
+    public bool IsStub => _description.IsStub;
+    public PackageSignatureKind SignatureKind => _description.SignatureKind;
     public PackageStatus Status { get; }
 
     public IReadOnlyList<AppListEntry> GetAppListEntries() => _entries;

@@ -20,7 +20,7 @@ public class WindowsBaseMainWindow : Avalonia.Controls.Window
     {
         ProdigiFocusDispatcher.MainWindow = this;
         KeyDown += (sender, e) => OnKeyDown(sender, e);
-        SizeChanged += (_, e) => (base.DataContext as BaseMainWindowViewModel)?.WindowHeight = e.NewSize.Height;
+        SizeChanged += (_, e) => (DataContext as BaseMainWindowViewModel)?.WindowHeight = e.NewSize.Height;
     }
 
     /// <summary>
@@ -28,7 +28,7 @@ public class WindowsBaseMainWindow : Avalonia.Controls.Window
     /// </summary>
     public new virtual void Show() => base.Show();
 
-    protected virtual void OnActivated(object? sender, EventArgs e) => (base.DataContext as BaseMainWindowViewModel)?.WindowActivated();
+    protected virtual void OnActivated(object? sender, EventArgs e) => (DataContext as BaseMainWindowViewModel)?.WindowActivated();
 
     protected virtual void OnKeyDown(object? sender, KeyEventArgs e)
     {
